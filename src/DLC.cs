@@ -4,7 +4,6 @@ using System.ComponentModel;
 using System.Linq;
 using Jayrock.Json;
 using seldanix.Events;
-using seldanix.Notify;
 using seldanix.Service;
 using Caliburn.Micro;
 using System.Threading.Tasks;

@@ -1,4 +1,4 @@
-using Ini;
+using seldanix.Ini;
 using Jayrock.Json;
 using seldanix.Configuration;
 using seldanix.Events;

@@ -6,7 +6,6 @@ using Caliburn.Micro;
 
 using Ionic.Zip;
 using Jayrock.Json;
-using Jayrock.Json.Conversion;
 
 using seldanix.Events;
 

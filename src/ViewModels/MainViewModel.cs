@@ -15,6 +15,7 @@ namespace seldanix.ViewModels
     /// <summary>
     /// 管理UI的视图模型
     /// </summary>
+    [System.ComponentModel.Composition.Export(typeof(IMainWindow))]
     class MainViewModel : Conductor<IWorkSpace>.Collection.OneActive
         , IMainWindow, IHandle<BrowserNavigateEvent>, IHandle<ShowProcessWindowEvent>, IHandle<ShowMainViewEvent>
         , IHandle<NavigateEvent>, IHandle<ShowRegistSerialViewEvent>, IHandle<ShowSerialViewEvent>,

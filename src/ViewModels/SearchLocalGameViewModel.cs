@@ -6,7 +6,6 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 
 using Jayrock.Json;
-using Jayrock.Configuration;
 
 using Caliburn.Micro;
 

@@ -5,7 +5,6 @@ using Caliburn.Micro;
 using Qiniu.IO.Resumable;
 using Qiniu.RPC;
 using Qiniu.RS;
-using seldanix.iface;
 using Microsoft.Windows.Controls;
 using MessageBox = Microsoft.Windows.Controls.MessageBox;
 
@@ -16,7 +15,7 @@ using System.Threading.Tasks;
 
 namespace seldanix.ViewModels
 {
-    class UploadDownloadViewModel : Screen
+    class UploadDownloadViewModel : Caliburn.Micro.Screen
     {
         private FolderBrowserDialog openFolderDialog;
         private String title;

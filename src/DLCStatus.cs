@@ -1,0 +1,11 @@
+namespace seldanix
+{
+    public enum DLCStatus
+    {
+        NONE,
+        PURCHASED,
+        DOWNLOWDING,
+        DOWNLOWDED,
+        INSTALLED
+    }
+}

@@ -1,0 +1,13 @@
+namespace seldanix
+{
+    public enum GameStatus
+    {
+        Initial,
+        DownLoaded,
+        Installing,
+        Installed,
+        Unstalling,
+        Playing,
+        Revoking
+    }
+}

@@ -1,0 +1,38 @@
+using System;
+using System.IO;
+using Xunit;
+
+namespace seldanix.Tests
+{
+    /// <summary>
+    /// Hosts the StoreServer in process on the port that App.config points the client at, with
+    /// a fresh state folder, and runs the client's code in a fresh working folder.
+    /// </summary>
+    public class StoreServerFixture : IDisposable
+    {
+        public const int Port = 18090;
+        public StoreServer.Server Server { get; private set; }
+        public string WorkDir { get; private set; }
+
+        public StoreServerFixture()
+        {
+            string home = AppDomain.CurrentDomain.BaseDirectory;
+            WorkDir = Path.Combine(Path.GetTempPath(), "seldanix-tests-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(WorkDir);
+            Directory.SetCurrentDirectory(WorkDir);
+            UserDir.check();
+            Server = new StoreServer.Server(Path.Combine(home, "data"), Path.Combine(WorkDir, "server-state"));
+            Server.Start(Port);
+        }
+
+        public void Dispose()
+        {
+            Server.Stop();
+        }
+    }
+
+    [CollectionDefinition("store")]
+    public class StoreCollection : ICollectionFixture<StoreServerFixture>
+    {
+    }
+}

@@ -61,7 +61,7 @@ namespace Caliburn.Micro
             app.Dispatcher.BeginInvoke(DispatcherPriority.Loaded, new System.Action(() => StartOnce(app, null)));
         }
 
-        void StartOnce(object sender, StartupEventArgs e)
+        void StartOnce(object sender, EventArgs e)
         {
             if (started) return;
             started = true;
@@ -118,8 +118,11 @@ namespace Caliburn.Micro
             Container.SatisfyImportsOnce(AttributedModelServices.CreatePart(instance));
         }
 
-        /// <summary>Shows the root view model. <paramref name="e"/> is null when started after Startup.</summary>
-        protected virtual void OnStartup(object sender, StartupEventArgs e)
+        /// <summary>
+        /// Shows the root view model. <paramref name="e"/> is the StartupEventArgs, or null when started after
+        /// Startup (typed EventArgs so that this class loads without WPF, e.g. under Mono).
+        /// </summary>
+        protected virtual void OnStartup(object sender, EventArgs e)
         {
             DisplayRootView();
         }

@@ -11,6 +11,10 @@ namespace seldanix.Tests
     public class StoreServerFixture : IDisposable
     {
         public const int Port = 18090;
+        /// <summary>
+        /// The file host's port that UserDir writes into the download engine's Setting.ini.
+        /// </summary>
+        public const int FilePort = 54668;
         public StoreServer.Server Server { get; private set; }
         public string WorkDir { get; private set; }
 
@@ -22,7 +26,7 @@ namespace seldanix.Tests
             Directory.SetCurrentDirectory(WorkDir);
             UserDir.check();
             Server = new StoreServer.Server(Path.Combine(home, "data"), Path.Combine(WorkDir, "server-state"));
-            Server.Start(Port);
+            Server.Start(Port, FilePort);
         }
 
         public void Dispose()

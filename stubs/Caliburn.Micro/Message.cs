@@ -1,5 +1,8 @@
 // Stand-in for Caliburn.Micro 1.x written for this project (only the members the client uses):
 // the cal:Message.Attach attached property and the action invocation shared with the x:Name conventions.
+[assembly: System.Windows.Markup.XmlnsDefinition("http://www.caliburnproject.org", "Caliburn.Micro")]
+[assembly: System.Windows.Markup.XmlnsPrefix("http://www.caliburnproject.org", "cal")]
+
 namespace Caliburn.Micro
 {
     using System;
@@ -240,6 +243,7 @@ namespace Caliburn.Micro
         {
             var element = source != null ? FindElement(source, parameter.Name) : null;
             if (element != null) return DefaultValueOf(element);
+            if (parameter.Name == "sender" && source != null && parameter.ParameterType.IsInstanceOfType(source)) return source;
             if (eventArgs != null && parameter.ParameterType.IsInstanceOfType(eventArgs)) return eventArgs;
             if (source != null && parameter.ParameterType.IsInstanceOfType(source)) return source;
             return parameter.IsOptional ? parameter.DefaultValue : null;

@@ -76,9 +76,6 @@ namespace Caliburn.Micro
             set { parent = value; NotifyOfPropertyChange("Parent"); }
         }
 
-        public event EventHandler<EventArgs> Activated;
-        public event EventHandler<EventArgs> Deactivated;
-
         void IActivate.Activate()
         {
             if (IsActive) return;
@@ -89,8 +86,6 @@ namespace Caliburn.Micro
             }
             IsActive = true;
             OnActivate();
-            var handler = Activated;
-            if (handler != null) handler(this, EventArgs.Empty);
         }
 
         void IDeactivate.Deactivate(bool close)
@@ -99,8 +94,6 @@ namespace Caliburn.Micro
             bool wasActive = IsActive;
             IsActive = false;
             if (wasActive || close) OnDeactivate(close);
-            var handler = Deactivated;
-            if (handler != null) handler(this, EventArgs.Empty);
         }
 
         /// <summary>Called once, before the first activation.</summary>
@@ -179,8 +172,7 @@ namespace Caliburn.Micro
         [MethodImpl(MethodImplOptions.NoInlining)]
         static bool CloseWindowOf(object view)
         {
-            var window = view as Window;
-            if (window == null && view is DependencyObject) window = Window.GetWindow((DependencyObject)view);
+            var window = WindowManager.WindowOf(view);
             if (window == null) return false;
             WindowManager.CloseWindow(window);
             return true;

@@ -173,7 +173,7 @@ namespace Caliburn.Micro
                 return;
             }
             var contentControl = element as ContentControl;
-            if (contentControl != null && !(isBool && !(element is ButtonBase) && !(element is Label)))
+            if (contentControl != null && !isBool)
             {
                 if (IsSet(element, ContentControl.ContentProperty)) return;
                 if (IsModelType(type) && !(element is ButtonBase))

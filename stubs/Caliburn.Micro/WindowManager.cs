@@ -41,10 +41,35 @@ namespace Caliburn.Micro
             return window.ShowDialog();
         }
 
+        /// <summary>A model whose window is still open (maybe hidden) gets that window shown again.</summary>
         public virtual void ShowWindow(object rootModel, object context = null, IDictionary<string, object> settings = null)
         {
-            var window = CreateWindow(rootModel, false, context, settings);
-            window.Show();
+            var aware = rootModel as IViewAware;
+            var open = aware != null ? OpenWindowOf(aware.GetView(context)) : null;
+            if (open != null)
+            {
+                ApplySettings(open, settings);
+                ScreenExtensions.TryActivate(rootModel);
+                open.Show();
+                return;
+            }
+            CreateWindow(rootModel, false, context, settings).Show();
+        }
+
+        static Window OpenWindowOf(object view)
+        {
+            var window = WindowOf(view);
+            WindowState state;
+            return window != null && states.TryGetValue(window, out state) && !state.Closed && !state.Dialog ? window : null;
+        }
+
+        /// <summary>The window that is the view or that holds it as its content (not one that shows it deeper inside).</summary>
+        internal static Window WindowOf(object view)
+        {
+            var window = view as Window;
+            if (window != null || !(view is DependencyObject)) return window;
+            window = Window.GetWindow((DependencyObject)view);
+            return window != null && ReferenceEquals(window.Content, view) ? window : null;
         }
 
         protected virtual Window CreateWindow(object rootModel, bool isDialog, object context, IDictionary<string, object> settings)

@@ -211,6 +211,7 @@ namespace seldanix.ViewModels
             thisWindow.Hide();
 
             App.loginSuccess = true;
+            Pipe.PipeManager.GetInstance().serverConnected();
 
             Client.getInstance().uploadErrorlog(null);
             Client.getInstance().initClientData();

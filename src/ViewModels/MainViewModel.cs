@@ -404,6 +404,7 @@ namespace seldanix.ViewModels
                 Settings.Default.Save();
 
                  DownloadServer.getInstance().downloadServerDestroy();
+                Pipe.PipeManager.GetInstance().serverDisconnected(0);
                 // IShell must be the LoginViewModel. Otherwise the as cast yields null and ReLogin
                 // throws.
                 LoginViewModel loginViewModel = (IoC.Get<IShell>()) as LoginViewModel;

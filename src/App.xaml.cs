@@ -51,6 +51,15 @@ namespace seldanix
         public static bool loginSuccess = false;
         public static String lanchGameId = "";
 
+        /// <summary>
+        /// The bootstrapper builds the MEF container and shows the login window (IShell) once
+        /// the Startup handlers, Application_Startup among them, have run.
+        /// </summary>
+        public App()
+        {
+            new Bootstrapper<Framework.IShell>();
+        }
+
         [STAThread]
         public static void Main()
         {

@@ -36,5 +36,14 @@ namespace seldanix.Views
         {
         }
 
+        /// <summary>
+        /// 新闻链接在浏览器中打开
+        /// </summary>
+        private void Hyperlink_RequestNavigate(object sender, System.Windows.Navigation.RequestNavigateEventArgs e)
+        {
+            System.Diagnostics.Process.Start(e.Uri.AbsoluteUri);
+            e.Handled = true;
+        }
+
     }
 }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using seldanix.Events;
+using seldanix.Service;
 
 namespace seldanix
 {
@@ -99,9 +100,47 @@ namespace seldanix
             throw new NotImplementedException("see issue 3");
         }
 
+        /// <summary>
+        /// 处理其他进程（桌面快捷方式）传来的请求，处理后清空
+        /// </summary>
         public void handleRequest()
         {
-            throw new NotImplementedException("see issue 4");
+            if (App.argsFromOtherProcess == null)
+            {
+                return;
+            }
+            foreach (string gameId in launchGameIds(App.argsFromOtherProcess))
+            {
+                Game game = findGame(gameId);
+                if (game != null)
+                {
+                    GameManager.getInstance().lanchGame(game);
+                }
+            }
+            App.argsFromOtherProcess = null;
+        }
+
+        // Lancher.CreateShortcutToDesktop 写入快捷方式的地址
+        private const string LAUNCH_URL = "velbevia://launch/";
+
+        /// <summary>
+        /// The game ids of the velbevia://launch/&lt;gameId&gt; arguments; entry 0 is never a request.
+        /// </summary>
+        public static List<string> launchGameIds(IList<string> args)
+        {
+            List<string> gameIds = new List<string>();
+            for (int i = 1; i < args.Count; i++)
+            {
+                if (args[i].StartsWith(LAUNCH_URL, StringComparison.OrdinalIgnoreCase))
+                {
+                    string gameId = args[i].Substring(LAUNCH_URL.Length).Trim('/');
+                    if (gameId != "")
+                    {
+                        gameIds.Add(gameId);
+                    }
+                }
+            }
+            return gameIds;
         }
 
         public void uploadUserAction()

@@ -146,7 +146,8 @@ namespace seldanix.ViewModels
             {
                 base.ActivateItem(gameManagerViewModel); 
             } 
-            isUiUpdate = true;
+            // Only a changed tab selects an item, whose Navigte method then clears the flag.
+            isUiUpdate = this.SelectedIndex != (int)nowAddressNote.pageType;
             // The page type number doubles as the tab index: store 0, game manager 1, news 2, as
             // in the setUiTo methods.
             SelectedIndex = (int)nowAddressNote.pageType;
@@ -404,6 +405,8 @@ namespace seldanix.ViewModels
                 Settings.Default.Save();
 
                  DownloadServer.getInstance().downloadServerDestroy();
+                // 注销后，再次启动的参数等到重新登录后再处理
+                App.loginSuccess = false;
                 // IShell must be the LoginViewModel. Otherwise the as cast yields null and ReLogin
                 // throws.
                 LoginViewModel loginViewModel = (IoC.Get<IShell>()) as LoginViewModel;

@@ -1,4 +1,5 @@
 using System;
+using System.Configuration;
 using System.IO;
 using Xunit;
 
@@ -24,6 +25,16 @@ namespace seldanix.Tests
             WorkDir = Path.Combine(Path.GetTempPath(), "seldanix-tests-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(WorkDir);
             Directory.SetCurrentDirectory(WorkDir);
+            // Under Mono the test host has no entry assembly, so the settings would not read this
+            // App.config: copy its values in before UserDir takes its addresses from them.
+            foreach (string group in new[] { "applicationSettings", "userSettings" })
+            {
+                var section = (ClientSettingsSection)ConfigurationManager.GetSection(group + "/seldanix.Properties.Settings");
+                foreach (SettingElement setting in section.Settings)
+                {
+                    Properties.Settings.Default[setting.Name] = setting.Value.ValueXml.InnerText;
+                }
+            }
             UserDir.check();
             Server = new StoreServer.Server(Path.Combine(home, "data"), Path.Combine(WorkDir, "server-state"));
             Server.Start(Port, FilePort);

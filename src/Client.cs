@@ -79,9 +79,23 @@ namespace seldanix
             throw new NotImplementedException("see issue 5");
         }
 
+        /// <summary>
+        /// Refreshes the local-game catalogue increment when the setting asks for the latest list;
+        /// a failure keeps the file already there.
+        /// </summary>
         public void updateLocalGamelist()
         {
-            throw new NotImplementedException("see issue 7");
+            if (!Properties.Settings.Default.bDownloadLatestGameListFile)
+            {
+                return;
+            }
+            App.localWorkSheduler.EnqueueNetworkJob(() => HttpClient.getInstance().GetGameListJson(), op =>
+            {
+                if (op.Exception != null)
+                {
+                    Configuration.ErrorLog.WriteErrorLog(op.Exception.GetBaseException());
+                }
+            });
         }
 
         public void initDownloadGame()

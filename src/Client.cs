@@ -84,9 +84,19 @@ namespace seldanix
             throw new NotImplementedException("see issue 7");
         }
 
+        /// <summary>
+        /// After login: the games whose metafile is there and whose files are unfinished go back
+        /// into the download list, suspended.
+        /// </summary>
         public void initDownloadGame()
         {
-            throw new NotImplementedException("see issue 6");
+            foreach (Game game in m_gameList.getPureGameList())
+            {
+                if (!game.isAddToTask && Service.DownloadServer.getInstance().restoreTask(game.m_gameID, game.m_name))
+                {
+                    Service.DownloadServer.getInstance().addToList(game);
+                }
+            }
         }
 
         public void uploadErrorlog(string errorLogFile)

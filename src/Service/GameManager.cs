@@ -1,4 +1,10 @@
 using System;
+using System.Threading.Tasks;
+using System.Windows;
+using Caliburn.Micro;
+using seldanix.Download;
+using seldanix.Events;
+using MessageBox = Microsoft.Windows.Controls.MessageBox;
 
 namespace seldanix.Service
 {
@@ -33,19 +39,84 @@ namespace seldanix.Service
             throw new NotImplementedException("see issue 5");
         }
 
+        /// <summary>
+        /// Checks the game's files against its metafile and says how they are.
+        /// </summary>
         public void checkGame(Game game)
         {
-            throw new NotImplementedException("see issue 6");
+            App.downloadSheduler.EnqueueNetworkJob(() =>
+            {
+                return DownloadServer.getInstance().check(game.m_name);
+            }, (Task<int> operation) =>
+            {
+                string message;
+                if (operation.Exception != null)
+                {
+                    message = operation.Exception.InnerExceptions[0].Message;
+                }
+                else if (operation.Result == ResultStatus.ERR_SUCCESS)
+                {
+                    message = "文件完整！";
+                }
+                else if (operation.Result == ResultStatus.ERR_CHECKSHA)
+                {
+                    message = "文件已损坏，请重新下载！";
+                }
+                else if (operation.Result == ResultStatus.ERR_FILE)
+                {
+                    message = "文件不完整或尚未下载！";
+                }
+                else
+                {
+                    message = "检验失败（" + operation.Result + "）！";
+                }
+                MessageBox.Show(message, "星云游戏", MessageBoxButton.OK, operation.Result == ResultStatus.ERR_SUCCESS ? MessageBoxImage.Information : MessageBoxImage.Warning);
+            });
         }
 
+        /// <summary>
+        /// Fetches the metafile of the game's first valid patch version, starts the download and
+        /// shows the download view.
+        /// </summary>
         public void downloadGame(Game game)
         {
-            throw new NotImplementedException("see issue 6");
+            if (game.isAddToTask)
+            {
+                IoC.Get<IEventAggregator>().Publish(new NavigateToDownloadView());
+                return;
+            }
+            if (game.validPatchVers == null || game.validPatchVers.Count == 0)
+            {
+                MessageBox.Show("该游戏暂时没有可下载的版本！", "星云游戏", MessageBoxButton.OK, MessageBoxImage.Warning);
+                return;
+            }
+            int patchVer = game.validPatchVers[0];
+            App.httpSheduler.EnqueueNetworkJob(() =>
+            {
+                HttpClient.getInstance().downloadMetafile(game.m_gameID, game.m_name, patchVer, true);
+            }, (Task operation) =>
+            {
+                if (operation.Exception != null)
+                {
+                    MessageBox.Show(operation.Exception.InnerExceptions[0].Message, "星云游戏", MessageBoxButton.OK, MessageBoxImage.Warning);
+                    return;
+                }
+                int result = DownloadServer.getInstance().addGame(game, patchVer, false);
+                if (result != ResultStatus.ERR_SUCCESS)
+                {
+                    MessageBox.Show("下载启动失败（" + result + "）！", "星云游戏", MessageBoxButton.OK, MessageBoxImage.Warning);
+                    return;
+                }
+                IoC.Get<IEventAggregator>().Publish(new NavigateToDownloadView());
+            });
         }
 
         public void deleteGame(Game game)
         {
-            throw new NotImplementedException("see issue 6");
+            if (MessageBox.Show("是否删除该游戏在硬盘上的下载文件？", "星云游戏", MessageBoxButton.YesNo, MessageBoxImage.Warning) == MessageBoxResult.Yes)
+            {
+                DownloadServer.getInstance().deleteGameOperate(game, true);
+            }
         }
     }
 }

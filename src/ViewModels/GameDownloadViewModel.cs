@@ -1,5 +1,6 @@
 using Caliburn.Micro;
 using seldanix.Framework;
+using seldanix.Service;
 
 namespace seldanix.ViewModels
 {
@@ -7,6 +8,17 @@ namespace seldanix.ViewModels
     {
         public GameDownloadViewModel()
         {
+        }
+
+        /// <summary>
+        /// The downloads, the same list that DownloadServer keeps.
+        /// </summary>
+        public DownloadList DownloadGameList
+        {
+            get
+            {
+                return DownloadServer.getInstance().downloadList;
+            }
         }
     }
 }

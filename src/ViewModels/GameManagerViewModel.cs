@@ -1,6 +1,7 @@
 using Caliburn.Micro;
 using seldanix.Events;
 using seldanix.Framework;
+using seldanix.Service;
 
 namespace seldanix.ViewModels
 {
@@ -16,6 +17,10 @@ namespace seldanix.ViewModels
         public GameManagerViewModel()
         {
             eventAggregator = IoC.Get<IEventAggregator>();
+            eventAggregator.Subscribe(this);
+            DownloadList downloadList = DownloadServer.getInstance().downloadList;
+            downloadList.CollectionChanged += (sender, e) => DownloadNumbers = downloadList.Count;
+            DownloadNumbers = downloadList.Count;
             SelectedIndex = 0;
             NavigteAllGameView();
 
@@ -95,6 +100,7 @@ namespace seldanix.ViewModels
 
         public void Handle(NavigateToDownloadView message)
         {
+            SelectedIndex = 3;
             NavigteDownloadView();
         }
 

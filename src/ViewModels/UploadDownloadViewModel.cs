@@ -168,6 +168,11 @@ namespace seldanix.ViewModels
 
                     }
                 }
+                else
+                {
+                    MessageBox.Show("找不到存档文件，您还没有上传存档或是服务器错误\n",
+                        "星岚平台", MessageBoxButton.OK, MessageBoxImage.Warning);
+                }
             }
         }
 
@@ -255,6 +260,7 @@ namespace seldanix.ViewModels
 
                 StreamReader sr = new StreamReader(filePath);
                 string line = sr.ReadLine();
+                sr.Close();
 
                 string find = "http://";
 

@@ -1,5 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Jayrock.Json;
 using seldanix.Events;
 using seldanix.Service;
 
@@ -65,19 +68,99 @@ namespace seldanix
             return m_gameList.findGame(gameId);
         }
 
+        // 服务器返回的游戏列表：本次登录的和上次登录保存在 UserDir.dir 下的
+        private string m_gameListReply;
+        private string m_lastGameListReply = "";
+
+        /// <summary>
+        /// The games new since the previous login: the reply kept then against this login's.
+        /// Each is the same Game as in m_gameList.
+        /// </summary>
         public LatestGameList getLatestGameList()
         {
-            throw new NotImplementedException("see issue 5");
+            LatestGameList latest = new LatestGameList();
+            latest.gameList = new GameList();
+            GameList compared = m_gameListReply == null ? null : GameList.compare(m_lastGameListReply, m_gameListReply);
+            if (compared != null)
+            {
+                foreach (Game game in compared)
+                {
+                    Game owned = findGame(game.m_gameID);
+                    if (owned != null)
+                    {
+                        latest.gameList.Add(owned);
+                    }
+                }
+            }
+            return latest;
         }
 
         public void initGameList(Action callback)
         {
-            throw new NotImplementedException("see issue 5");
+            DefaultImage = new Uri(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Resources", "default.png"));
+            App.httpSheduler.EnqueueNetworkJob(() =>
+            {
+                return HttpClient.getInstance().getGameList();
+            }, operation =>
+            {
+                if (operation.Exception != null)
+                {
+                    ErrorSevice.HandleException(operation.Exception.InnerExceptions[0].Message);
+                }
+                else
+                {
+                    m_lastGameListReply = File.Exists(gameListReplyFile()) ? File.ReadAllText(gameListReplyFile()) : "";
+                    mergeGameList(operation.Result);
+                }
+                callback();
+            });
         }
 
         public void updateGameList()
         {
-            throw new NotImplementedException("see issue 5");
+            App.httpSheduler.EnqueueNetworkJob(() =>
+            {
+                return HttpClient.getInstance().getGameList();
+            }, operation =>
+            {
+                if (operation.Exception == null)
+                {
+                    mergeGameList(operation.Result);
+                }
+            });
+        }
+
+        private string gameListReplyFile()
+        {
+            return UserDir.dir.FullName + "gameList_" + userInfoManager.loginName + ".json";
+        }
+
+        /// <summary>
+        /// Keeps the reply for getLatestGameList. GameList reads "games" as game objects, while the
+        /// reply wraps each in user_game or user_game_serial. Games already listed stay the same
+        /// objects; DLCs go to m_DLCList.
+        /// </summary>
+        private void mergeGameList(string reply)
+        {
+            m_gameListReply = reply;
+            File.WriteAllText(gameListReplyFile(), reply);
+            JsonObject json = jsonHelp.convertJsonData(reply);
+            JsonArray games = new JsonArray();
+            foreach (JsonObject item in (JsonArray)json["games"])
+            {
+                games.Add(item["user_game"] ?? item["user_game_serial"]);
+            }
+            json["games"] = games;
+            GameList fresh = new GameList(json);
+            foreach (Game game in m_gameList.Where(x => fresh.findGame(x.m_gameID) == null).ToList())
+            {
+                m_gameList.Remove(game);
+            }
+            foreach (Game game in fresh.getPureGameList().Where(x => findGame(x.m_gameID) == null))
+            {
+                m_gameList.Add(game);
+            }
+            m_DLCList = fresh.getDlcGameList().ToList();
         }
 
         /// <summary>

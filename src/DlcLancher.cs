@@ -1,4 +1,9 @@
 using System;
+using System.Diagnostics;
+using System.IO;
+using System.Windows;
+using seldanix.Service;
+using MessageBox = Microsoft.Windows.Controls.MessageBox;
 
 namespace seldanix
 {
@@ -14,9 +19,39 @@ namespace seldanix
             dlc = _dlc;
         }
 
+        /// <summary>
+        /// Like Lancher.startSetup: the installer that the DLC's plug-in names, in its own folder;
+        /// when it exits, the plug-in tells whether the DLC is now installed.
+        /// </summary>
         public void startSetup()
         {
-            throw new NotImplementedException("see issue 5");
+            try
+            {
+                Lancher lancher = dlc.getGame().getLancher();
+                Client.getInstance().showProcessWindow("正在启动 " + dlc.title + " 安装程序...");
+                if (!File.Exists(lancher.setupFile))
+                {
+                    MessageBox.Show("找不到该DLC的安装文件，请检查DLC是否完整下载", "星河游戏", MessageBoxButton.OK, MessageBoxImage.Exclamation);
+                }
+                else
+                {
+                    Process setupProcess = new Process();
+                    setupProcess.StartInfo.FileName = lancher.setupFile;
+                    setupProcess.StartInfo.WorkingDirectory = new FileInfo(lancher.setupFile).Directory.ToString();
+                    setupProcess.EnableRaisingEvents = true;
+                    setupProcess.Exited += (sender, e) =>
+                    {
+                        dlc.dlcStatus = lancher.installed() ? DLCStatus.INSTALLED : DLCStatus.DOWNLOWDED;
+                    };
+                    setupProcess.Start();
+                }
+                Client.getInstance().closePrecessWindow();
+            }
+            catch (Exception ex)
+            {
+                Client.getInstance().closePrecessWindow();
+                ErrorSevice.HandleException(ex);
+            }
         }
     }
 }

@@ -4,6 +4,7 @@ using System.Windows;
 using Caliburn.Micro;
 using seldanix.Download;
 using seldanix.Events;
+using System.IO;
 using MessageBox = Microsoft.Windows.Controls.MessageBox;
 
 namespace seldanix.Service
@@ -24,19 +25,40 @@ namespace seldanix.Service
             return s_instance;
         }
 
+        /// <summary>
+        /// Installed: start it; downloaded but not installed: run its installer; else ask for the
+        /// download first.
+        /// </summary>
         public void lanchGame(Game game)
         {
-            throw new NotImplementedException("see issue 5");
+            if (game.m_installType != InstallType.GREEN && game.m_installType != InstallType.SIMPLE)
+            {
+                MessageBox.Show("该游戏不能在客户端中启动！", "星云游戏", MessageBoxButton.OK, MessageBoxImage.Warning);
+                return;
+            }
+            Lancher lancher = game.getLancher();
+            if (lancher.installed())
+            {
+                lancher.startExe();
+            }
+            else if (File.Exists(lancher.setupFile))
+            {
+                lancher.startSetup();
+            }
+            else
+            {
+                MessageBox.Show("请先下载游戏！", "星云游戏", MessageBoxButton.OK, MessageBoxImage.Warning);
+            }
         }
 
         public void uninstallGame(Game game)
         {
-            throw new NotImplementedException("see issue 5");
+            game.getLancher().uninstall();
         }
 
         public void revokeGame(Game game)
         {
-            throw new NotImplementedException("see issue 5");
+            game.getLancher().revoke();
         }
 
         /// <summary>

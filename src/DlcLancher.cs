@@ -21,13 +21,20 @@ namespace seldanix
 
         /// <summary>
         /// Like Lancher.startSetup: the installer that the DLC's plug-in names, in its own folder;
-        /// when it exits, the plug-in tells whether the DLC is now installed.
+        /// when it exits, the plug-in tells whether the DLC is now installed. A green DLC is
+        /// installed as soon as its files are downloaded.
         /// </summary>
         public void startSetup()
         {
             try
             {
                 Lancher lancher = dlc.getGame().getLancher();
+                if (lancher.installed())
+                {
+                    // 绿色DLC：下载到本体目录里就已装好，没有安装程序可运行
+                    dlc.dlcStatus = DLCStatus.INSTALLED;
+                    return;
+                }
                 Client.getInstance().showProcessWindow("正在启动 " + dlc.title + " 安装程序...");
                 if (!File.Exists(lancher.setupFile))
                 {

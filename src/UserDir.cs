@@ -98,7 +98,7 @@ namespace seldanix
         /// On first run this writes Setting.ini with all defaults. On later runs only ServerAddr is
         /// rewritten, so any other values edited in the file are kept.
         /// </summary>
-        private static void dowloadIniFileCheck()
+        public static void dowloadIniFileCheck()
         {
             FileInfo iniFile = new FileInfo(downloadDir + "\\Setting.ini");
             if (!iniFile.Exists)

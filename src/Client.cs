@@ -1,8 +1,11 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using Jayrock.Json;
+using seldanix.Configuration;
 using seldanix.Events;
 using seldanix.Service;
 
@@ -48,19 +51,42 @@ namespace seldanix
             return new ClientVersion(typeof(Client).Assembly.GetName().Version);
         }
 
+        /// <summary>
+        /// 下载服务器上的新版本安装程序，启动它，然后关闭客户端
+        /// </summary>
         public void update()
         {
-            throw new NotImplementedException("see issue 3");
+            App.httpSheduler.EnqueueNetworkJob<string>(downloadUpdate, (Task<string> operation) =>
+            {
+                if (operation.Exception != null)
+                {
+                    Microsoft.Windows.Controls.MessageBox.Show(operation.Exception.InnerExceptions[0].Message, "星帆平台", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Exclamation);
+                    return;
+                }
+                Process.Start(operation.Result);
+                System.Windows.Application.Current.Shutdown();
+            });
+        }
+
+        /// <summary>
+        /// The server's latest setup saved into the user folder; its path.
+        /// </summary>
+        internal string downloadUpdate()
+        {
+            ClientVersion latest = HttpClient.getInstance().getServerLatestVersion();
+            string setupFile = Path.Combine(UserDir.dir.FullName, Path.GetFileName(new Uri(latest.url).LocalPath));
+            HttpClient.getInstance().downloadFileTo(latest.url, setupFile);
+            return setupFile;
         }
 
         public void showProcessWindow(string title)
         {
-            throw new NotImplementedException("see issue 3");
+            Caliburn.Micro.IoC.Get<Caliburn.Micro.IEventAggregator>().Publish(new ShowProcessWindowEvent(true, title));
         }
 
         public void closePrecessWindow()
         {
-            throw new NotImplementedException("see issue 3");
+            Caliburn.Micro.IoC.Get<Caliburn.Micro.IEventAggregator>().Publish(new ShowProcessWindowEvent(false));
         }
 
         public Game findGame(string gameId)
@@ -197,14 +223,48 @@ namespace seldanix
             }
         }
 
+        /// <summary>
+        /// A failed upload is only logged; what it should have sent stays for the next login.
+        /// </summary>
+        private static void logUploadFault(Task operation)
+        {
+            if (operation.Exception != null)
+            {
+                ErrorLog.WriteErrorLog(operation.Exception);
+            }
+        }
+
         public void uploadErrorlog(string errorLogFile)
         {
-            throw new NotImplementedException("see issue 3");
+            App.httpSheduler.EnqueueNetworkJob(() => { sendErrorLog(); }, logUploadFault);
+        }
+
+        /// <summary>
+        /// Sends the error log, and empties it once the server took it.
+        /// </summary>
+        internal bool sendErrorLog()
+        {
+            if (!File.Exists(ErrorLog.errorLogFile))
+            {
+                return false;
+            }
+            string text = File.ReadAllText(ErrorLog.errorLogFile);
+            if (text.Length == 0 || !HttpClient.getInstance().uploadErrorLog(text))
+            {
+                return false;
+            }
+            File.WriteAllText(ErrorLog.errorLogFile, "");
+            return true;
         }
 
         public void initClientData()
         {
-            throw new NotImplementedException("see issue 3");
+            App.httpSheduler.EnqueueNetworkJob(() => { sendClientData(); }, logUploadFault);
+        }
+
+        internal bool sendClientData()
+        {
+            return HttpClient.getInstance().uploadClientInfo(new Computer().getJsonData());
         }
 
         /// <summary>
@@ -252,7 +312,20 @@ namespace seldanix
 
         public void uploadUserAction()
         {
-            throw new NotImplementedException("see issue 3");
+            App.httpSheduler.EnqueueNetworkJob(() => { sendUserAction(); }, logUploadFault);
+        }
+
+        /// <summary>
+        /// Sends the user-action log, and clears it only once the server took it.
+        /// </summary>
+        internal bool sendUserAction()
+        {
+            string actions = UerActionLog.readFromFile();
+            if (actions.Length == 0 || !HttpClient.getInstance().uploadUserAction(actions))
+            {
+                return false;
+            }
+            return UerActionLog.clearFile();
         }
     }
 }

@@ -33,7 +33,7 @@ namespace seldanix.ViewModels
         Window thisWindow;
         public static string m_mainPageUrl = Settings.Default.mainPageUrl;
         public static string m_railsServerUri = Settings.Default.railsServerUrl;
-        string cookieUrl = "http://store.example";
+        string cookieUrl = Settings.Default.mainPageUrl;
 
         //Binding property
         public string VersionText { get; set; }

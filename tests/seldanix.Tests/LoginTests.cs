@@ -1,5 +1,4 @@
 using System;
-using System.Configuration;
 using System.IO;
 using System.Net;
 using seldanix.Configuration;
@@ -12,22 +11,6 @@ namespace seldanix.Tests
     public class LoginTests
     {
         private readonly StoreServerFixture fixture;
-
-        /// <summary>
-        /// Under Mono the settings provider reads the test host's own config, not this project's
-        /// App.config: its client settings are handed on to Settings.Default once.
-        /// </summary>
-        static LoginTests()
-        {
-            foreach (string group in new[] { "applicationSettings", "userSettings" })
-            {
-                ClientSettingsSection section = (ClientSettingsSection)ConfigurationManager.GetSection(group + "/seldanix.Properties.Settings");
-                foreach (SettingElement setting in section.Settings)
-                {
-                    Properties.Settings.Default[setting.Name] = setting.Value.ValueXml.InnerText;
-                }
-            }
-        }
 
         public LoginTests(StoreServerFixture fixture)
         {

@@ -22,7 +22,7 @@ namespace seldanix.Tests
             Properties.Settings.Default["railsServerUrl"] = "http://127.0.0.1:" + StoreServerFixture.Port;
             Properties.Settings.Default["downloadSever"] = "127.0.0.1";
             // Setting.ini as the login prepares it (HttpClient.getDownloadIni hands on to UserDir).
-            typeof(UserDir).GetMethod("dowloadIniFileCheck", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
+            HttpClient.getInstance().getDownloadIni();
             Assert.Equal(ResultStatus.ERR_SUCCESS, server.startEngine(UserDir.downloadDir.FullName));
         }
 

@@ -27,6 +27,7 @@ namespace seldanix.Tests
             Directory.SetCurrentDirectory(WorkDir);
             // Under Mono the test host has no entry assembly, so the settings would not read this
             // App.config: copy its values in before UserDir takes its addresses from them.
+            Qiniu.Conf.Config.UP_HOST = ConfigurationManager.AppSettings["Qiniu.UP_HOST"];
             foreach (string group in new[] { "applicationSettings", "userSettings" })
             {
                 var section = (ClientSettingsSection)ConfigurationManager.GetSection(group + "/seldanix.Properties.Settings");

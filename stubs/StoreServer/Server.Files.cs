@@ -23,11 +23,15 @@ namespace StoreServer
         }
 
         /// <summary>
-        /// The metafile of a game's patch version. Ownership is not checked here.
+        /// The metafile of a game's patch version, for a game that the session's user owns.
         /// </summary>
         [Route("GET", "/api/games/{gameId}/meta/{patchVer}")]
         private void metafile(Call call)
         {
+            if (!Owns(RequireUser(call), call.Args["gameId"]))
+            {
+                throw new HttpError(403, "您还没有购买这个游戏");
+            }
             MetaFile meta = MetaFile.FromFolder(gameFilesDir(call), call.Args["gameId"], int.Parse(call.Args["patchVer"]));
             Send(call, Encoding.UTF8.GetBytes(meta.ToString()), "text/plain; charset=utf-8", 200);
         }

@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Security.Cryptography;
 using System.Threading;
 using DownloadEngine;
@@ -18,9 +17,7 @@ namespace seldanix.Tests
 
         public DownloadTests(StoreServerFixture fixture)
         {
-            // Mono's settings provider doesn't read the test host's App.config: set what it holds.
-            Properties.Settings.Default["railsServerUrl"] = "http://127.0.0.1:" + StoreServerFixture.Port;
-            Properties.Settings.Default["downloadSever"] = "127.0.0.1";
+            HttpClient.getInstance().Login("tester", "xingfan2026");
             // Setting.ini as the login prepares it (HttpClient.getDownloadIni hands on to UserDir).
             HttpClient.getInstance().getDownloadIni();
             Assert.Equal(ResultStatus.ERR_SUCCESS, server.startEngine(UserDir.downloadDir.FullName));
@@ -66,6 +63,10 @@ namespace seldanix.Tests
 
             Assert.ThrowsAny<Exception>(() => HttpClient.getInstance().downloadMetafile("201", "StarVoyage Nebula", 9, true));
             Assert.False(DownloadFileServer.searchMetaFile("StarVoyage Nebula", 9));
+
+            HttpClient.getInstance().Login("lily", "lily-pass-9");
+            Assert.Equal("您还没有购买这个游戏", Assert.ThrowsAny<Exception>(() => HttpClient.getInstance().downloadMetafile("201", "Nebula", 1, true)).Message);
+            Assert.False(DownloadFileServer.searchMetaFile("Nebula", 0));
         }
 
         [Fact]

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Reflection;
 using Jayrock.Json;
 using Microsoft.Win32;
 using seldanix.addition;
@@ -44,13 +42,7 @@ namespace seldanix.Tests
             var found = new List<LocalGame> { new LocalGame("9101", "星际航程", "a.exe"), new LocalGame("9101", "星际航程", "b.exe"), new LocalGame() };
             Assert.Equal("请先登录", Assert.Throws<Exception>(() => client.associateCommunityGroup(found)).Message);
 
-            // Login is issue 3's: until it is merged the session is opened in the server directly.
-            var sessions = (Dictionary<string, string>)typeof(StoreServer.Server)
-                .GetField("sessions", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(fixture.Server);
-            string token = Guid.NewGuid().ToString("N");
-            lock (sessions) sessions[token] = "lily";
-            client.CookieContainer.Add(new Cookie(StoreServer.Server.SessionCookie, token, "/", "127.0.0.1"));
-
+            client.Login("lily", "lily-pass-9");
             Assert.True(client.associateCommunityGroup(found));
             Assert.Equal(new[] { "9101" }, fixture.Server.Table("local_games")["lily"].Select(t => (string)t));
         }

@@ -168,11 +168,6 @@ namespace seldanix.ViewModels
 
                     }
                 }
-                else
-                {
-                    MessageBox.Show("找不到存档文件，您还没有上传存档或是服务器错误\n",
-                        "星岚平台", MessageBoxButton.OK, MessageBoxImage.Warning);
-                }
             }
         }
 

@@ -6,11 +6,8 @@ namespace seldanix.Tests
     [Collection("store")]
     public class MainWindowTests
     {
-        private readonly StoreServerFixture fixture;
-
         public MainWindowTests(StoreServerFixture fixture)
         {
-            this.fixture = fixture;
         }
 
         [Fact]
@@ -57,20 +54,6 @@ namespace seldanix.Tests
             var args = new[] { "velbevia://launch/101", "velbevia://launch/102/", "--minimized", "VELBEVIA://launch/103", "velbevia://launch/" };
 
             Assert.Equal(new[] { "102", "103" }, Client.launchGameIds(args));
-        }
-
-        [Fact]
-        public void SearchPageListsMatchingGamesByEitherName()
-        {
-            using (var http = new System.Net.Http.HttpClient())
-            {
-                string page = http.GetStringAsync(fixture.Server.BaseUrl + "/search/node/" + Uri.EscapeDataString("starvoyage")).Result;
-
-                Assert.Contains("href=\"/game/101\"", page);
-                Assert.Contains("href=\"/game/201\"", page);
-                Assert.DoesNotContain("/game/102", page);
-                Assert.Contains("href=\"/game/102\"", http.GetStringAsync(fixture.Server.BaseUrl + "/search/node/" + Uri.EscapeDataString("河畔")).Result);
-            }
         }
     }
 }

@@ -46,7 +46,20 @@ namespace seldanix
         public string gameID { get; set; }
         public string releaseTime { get; set; }
         public string description { get; set; }
-        public Uri imageUri { get; set; }
+        Uri m_imageUri;
+        // 图标常在下载回调里才赋值，所以要通知界面
+        public Uri imageUri {
+            get {
+                return m_imageUri;
+            }
+            set {
+                if (value != m_imageUri)
+                {
+                    m_imageUri = value;
+                    NotifyPropertyChanged("imageUri");
+                }
+            }
+        }
         public string price { get; set; }
         public string link { get; set; }
         public string name { get; set; }

@@ -140,10 +140,27 @@ namespace StoreServer
             SendJson(call, new JObject { { "game_news", new JArray(Table("news")["news"].Where(n => (string)n["gameId"] == call.Args["id"])) } });
         }
 
+        /// <summary>
+        /// The client takes a DLC's link and iconImage as they come, so they go out as absolute addresses.
+        /// </summary>
         [Route("GET", "/api/games/{id}/dlcs")]
         void dlcs(Call call)
         {
-            SendJson(call, new JObject { { "dlcs", new JArray(Table("games")["games"].Where(g => (string)g["gameParent"] == call.Args["id"])) } });
+            string host = call.Request.Url.GetLeftPart(System.UriPartial.Authority);
+            JArray dlcs = new JArray();
+            foreach (JObject dlc in Table("games")["games"].Children<JObject>().Where(g => (string)g["gameParent"] == call.Args["id"]))
+            {
+                JObject copy = (JObject)dlc.DeepClone();
+                foreach (string key in new[] { "link", "iconImage" })
+                {
+                    if (copy[key] != null && ((string)copy[key]).StartsWith("/"))
+                    {
+                        copy[key] = host + (string)copy[key];
+                    }
+                }
+                dlcs.Add(copy);
+            }
+            SendJson(call, new JObject { { "dlcs", dlcs } });
         }
 
         /// <summary>

@@ -40,7 +40,7 @@ namespace seldanix.Tests
         {
             var client = (HttpClient)Activator.CreateInstance(typeof(HttpClient), true);
             var found = new List<LocalGame> { new LocalGame("9101", "星际航程", "a.exe"), new LocalGame("9101", "星际航程", "b.exe"), new LocalGame() };
-            Assert.Equal("请先登录", Assert.Throws<Exception>(() => client.associateCommunityGroup(found)).Message);
+            Assert.False(client.associateCommunityGroup(found));
 
             client.Login("lily", "lily-pass-9");
             Assert.True(client.associateCommunityGroup(found));

@@ -92,7 +92,7 @@ namespace seldanix.Service
                 {
                     message = "检验失败（" + operation.Result + "）！";
                 }
-                MessageBox.Show(message, "星云游戏", MessageBoxButton.OK, operation.Result == ResultStatus.ERR_SUCCESS ? MessageBoxImage.Information : MessageBoxImage.Warning);
+                MessageBox.Show(message, "星云游戏", MessageBoxButton.OK, operation.Exception == null && operation.Result == ResultStatus.ERR_SUCCESS ? MessageBoxImage.Information : MessageBoxImage.Warning);
             });
         }
 

@@ -37,7 +37,8 @@ namespace StoreServer
 
         /// <summary>
         /// {games: [{user_game | user_game_serial: game}], all_patch_vers: {id: [{patch_ver}]}};
-        /// owned DLCs come as user_game. patchVer is a game's latest patch version.
+        /// owned DLCs come as user_game. patchVer is a game's latest patch version, also the first of its
+        /// patch_vers (the one that the client downloads).
         /// </summary>
         [Route("GET", "/api/games")]
         void games(Call call)
@@ -55,7 +56,7 @@ namespace StoreServer
                     {
                         game["patchVer"] = patchVers.Max(v => (int)v);
                     }
-                    vers[id] = new JArray(patchVers.Select(v => new JObject { { "patch_ver", v } }));
+                    vers[id] = new JArray(patchVers.OrderByDescending(v => (int)v).Select(v => new JObject { { "patch_ver", v } }));
                     games.Add(new JObject { { kind == "dlcs" ? "user_game" : kind, game } });
                 }
             }

@@ -63,6 +63,19 @@ namespace seldanix.Tests
         }
 
         [Fact]
+        public void WithoutASessionTheDetailsAnswerNothingInsteadOfThrowing()
+        {
+            HttpClient http = login("tester", "xingfan2026");
+            foreach (System.Net.Cookie cookie in http.CookieContainer.GetCookies(new Uri(Properties.Settings.Default.railsServerUrl)))
+            {
+                cookie.Expired = true;
+            }
+
+            Assert.Null(http.getGameTime("9101"));
+            Assert.Null(http.getPlayerAchievement("101"));
+        }
+
+        [Fact]
         public void SerialRegistrationAddsTheGameAndRefusesUsedAndUnknownSerials()
         {
             HttpClient http = login("lily", "lily-pass-9");

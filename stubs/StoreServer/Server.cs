@@ -156,7 +156,7 @@ namespace StoreServer
                     context.Request.InputStream.CopyTo(body);
                     call.Body = body.ToArray();
                 }
-                MethodInfo handler = match(context.Request.HttpMethod, context.Request.Url.AbsolutePath, call.Args);
+                MethodInfo handler = match(context.Request.HttpMethod, Regex.Replace(context.Request.Url.AbsolutePath, "/{2,}", "/"), call.Args); // "//cart" as "/cart", as web servers merge slashes
                 if (handler == null)
                 {
                     throw new HttpError(404, "没有这个页面：" + context.Request.Url.AbsolutePath);

@@ -64,7 +64,8 @@ namespace seldanix.Tests
         {
             using (var http = new System.Net.Http.HttpClient())
             {
-                string page = http.GetStringAsync(fixture.Server.BaseUrl + "/search/node/" + Uri.EscapeDataString("starvoyage")).Result;
+                // As MainViewModel.searchOperate builds it: new Uri(mainPageUrl) + "/search/node/" gives "//search".
+                string page = http.GetStringAsync(new Uri(fixture.Server.BaseUrl) + "/search/node/" + Uri.EscapeDataString("starvoyage")).Result;
 
                 Assert.Contains("href=\"/game/101\"", page);
                 Assert.Contains("href=\"/game/201\"", page);

@@ -140,10 +140,20 @@ namespace StoreServer
             SendJson(call, new JObject { { "game_news", new JArray(Table("news")["news"].Where(n => (string)n["gameId"] == call.Args["id"])) } });
         }
 
+        /// <summary>
+        /// The DLCs of a base game, their store page (link) and image (iconImage) made absolute on the
+        /// host that the client called: the client navigates to and downloads them as they are.
+        /// </summary>
         [Route("GET", "/api/games/{id}/dlcs")]
         void dlcs(Call call)
         {
-            SendJson(call, new JObject { { "dlcs", new JArray(Table("games")["games"].Where(g => (string)g["gameParent"] == call.Args["id"])) } });
+            string host = call.Request.Url.GetLeftPart(System.UriPartial.Authority);
+            JArray dlcs = new JArray(Table("games")["games"].Where(g => (string)g["gameParent"] == call.Args["id"]).Select(g => g.DeepClone()));
+            foreach (JToken dlc in dlcs.SelectMany(g => new[] { g["link"], g["iconImage"] }).Where(v => v != null && ((string)v).StartsWith("/")))
+            {
+                ((JValue)dlc).Value = host + (string)dlc;
+            }
+            SendJson(call, new JObject { { "dlcs", dlcs } });
         }
 
         /// <summary>

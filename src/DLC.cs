@@ -178,6 +178,7 @@ namespace seldanix
                             {
                                 imageUri = Client.getInstance().DefaultImage;
                             }
+                            NotifyPropertyChanged("imageUri");
                         });
                    
                 }

@@ -62,6 +62,7 @@ namespace seldanix.ViewModels
             this.windowManager = IoC.Get<IWindowManager>();
             userInfoManager = Client.getInstance().userInfoManager;
             ID = userInfoManager.loginName;
+            NotifyOfPropertyChange(() => ID);
             history = new NavigateHistory();
             // isUiUpdate is still false at this point, so this opens the store page in the browser
             // view.

@@ -172,15 +172,30 @@ namespace StoreServer
             }
             catch (HttpError e)
             {
-                SendJson(call, new JObject { { "error", e.Message } }, e.Status);
+                sendError(call, e.Message, e.Status);
             }
             catch (Exception e)
             {
-                SendJson(call, new JObject { { "error", e.Message } }, 500);
+                sendError(call, e.Message, 500);
             }
             finally
             {
                 try { context.Response.Close(); } catch (Exception) { }
+            }
+        }
+
+        /// <summary>
+        /// The error reply; when the reply had already begun (the client closed the connection
+        /// during a file), it can't be sent and the call just ends.
+        /// </summary>
+        private void sendError(Call call, string message, int status)
+        {
+            try
+            {
+                SendJson(call, new JObject { { "error", message } }, status);
+            }
+            catch (Exception)
+            {
             }
         }
 

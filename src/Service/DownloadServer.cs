@@ -41,7 +41,8 @@ namespace seldanix.Service
 
         /// <summary>
         /// accountId and loginName are the engine's identity among its peers; the stand-in engine
-        /// has no peers and does not take them.
+        /// has no peers and does not take them: it asks the file host with the login's session
+        /// (HttpClient's cookies).
         /// </summary>
         public void downloadSeverInit(string dir, uint accountId, string loginName)
         {
@@ -64,7 +65,7 @@ namespace seldanix.Service
                 m_engine.destroy();
             }
             m_engine = new Engine();
-            return m_engine.init(Path.Combine(dir, "Setting.ini"));
+            return m_engine.init(Path.Combine(dir, "Setting.ini"), HttpClient.getInstance().CookieContainer);
         }
 
         public void downloadServerDestroy()

@@ -1,8 +1,9 @@
 // Stand-in for the peer-to-peer download engine that the client's DownloadServer drives, written
 // for this project. It keeps the engine's interface (Download\Setting.ini, the metafiles of MetDir,
 // the game folders of ContentDir, the result codes) but has no peers and no tracker: each file that
-// a metafile lists is fetched over HTTP from the file host that the ini names, with HTTP Range so a
-// suspended or broken download goes on where it stopped.
+// a metafile lists is fetched over HTTP from the file host that the ini names, as the client's
+// logged-in user (its session cookies), with HTTP Range so a suspended or broken download goes on
+// where it stopped.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -52,13 +53,16 @@ namespace DownloadEngine
         private string m_serverUrl;
         private string m_metDir;
         private string m_contentDir;
+        private CookieContainer m_session;
         private readonly Dictionary<string, DownloadTask> m_tasks = new Dictionary<string, DownloadTask>();
 
         /// <summary>
-        /// Reads [Network] ServerAddr, ServerPort, MetDir and ContentDir of the ini.
+        /// Reads [Network] ServerAddr, ServerPort, MetDir and ContentDir of the ini; the file host
+        /// is asked with the session's cookies.
         /// </summary>
-        public int init(string iniPath)
+        public int init(string iniPath, CookieContainer session)
         {
+            m_session = session;
             if (!File.Exists(iniPath)) return Result.ERR_FILE;
             Dictionary<string, string> network = readSection(iniPath, "Network");
             string addr, port;
@@ -107,7 +111,7 @@ namespace DownloadEngine
             int result = readMeta(metaName, out meta);
             if (result != Result.ERR_SUCCESS) return result;
             removeTask(taskId);
-            DownloadTask task = new DownloadTask(meta, contentDir(folderName), m_serverUrl);
+            DownloadTask task = new DownloadTask(meta, contentDir(folderName), m_serverUrl, m_session);
             lock (m_tasks)
             {
                 m_tasks[taskId] = task;
@@ -202,9 +206,12 @@ namespace DownloadEngine
     internal class DownloadTask
     {
         private const string PART = ".part";
+        // Shorter than the client's one-second poll, so each poll gets a fresh speed.
+        private const double SPEED_SPAN = 0.5;
         private readonly MetaFile m_meta;
         private readonly string m_dir;
         private readonly string m_url;
+        private readonly CookieContainer m_session;
         private readonly object m_lock = new object();
         private Thread m_thread;
         private volatile bool m_stop;
@@ -215,9 +222,10 @@ namespace DownloadEngine
         private DateTime m_speedTime = DateTime.Now;
         private long m_speed;
 
-        public DownloadTask(MetaFile meta, string dir, string serverUrl)
+        public DownloadTask(MetaFile meta, string dir, string serverUrl, CookieContainer session)
         {
             m_meta = meta;
+            m_session = session;
             m_dir = dir;
             m_url = serverUrl + Uri.EscapeDataString(meta.GameId) + "/" + meta.PatchVer + "/";
             m_done = countDone();
@@ -230,7 +238,15 @@ namespace DownloadEngine
         }
 
         /// <summary>
-        /// Whole files of the right size and the partial files count as done.
+        /// A file in place is done when its size and SHA-1 are the metafile's.
+        /// </summary>
+        private static bool isDone(string path, MetaFile.Entry entry)
+        {
+            return File.Exists(path) && new FileInfo(path).Length == entry.Size && MetaFile.Sha1Of(path) == entry.Sha1;
+        }
+
+        /// <summary>
+        /// Whole files that are done and the partial files count as done.
         /// </summary>
         private long countDone()
         {
@@ -239,7 +255,7 @@ namespace DownloadEngine
             {
                 FileInfo file = new FileInfo(localPath(m_dir, entry));
                 FileInfo part = new FileInfo(file.FullName + PART);
-                done += file.Exists && file.Length == entry.Size ? entry.Size : part.Exists ? Math.Min(part.Length, entry.Size) : 0;
+                done += isDone(file.FullName, entry) ? entry.Size : part.Exists ? Math.Min(part.Length, entry.Size) : 0;
             }
             return done;
         }
@@ -285,11 +301,11 @@ namespace DownloadEngine
                 {
                     m_speed = 0;
                 }
-                else if (seconds >= 1)
+                else if (seconds >= SPEED_SPAN)
                 {
                     m_speed = (long)((done - m_speedBytes) / seconds);
                 }
-                if (seconds >= 1 || m_state != TaskState.Running)
+                if (seconds >= SPEED_SPAN || m_state != TaskState.Running)
                 {
                     m_speedBytes = done;
                     m_speedTime = DateTime.Now;
@@ -337,7 +353,7 @@ namespace DownloadEngine
         private bool fetch(MetaFile.Entry entry)
         {
             string path = localPath(m_dir, entry);
-            if (File.Exists(path) && new FileInfo(path).Length == entry.Size) return true;
+            if (isDone(path, entry)) return true;
             Directory.CreateDirectory(Path.GetDirectoryName(path));
             using (FileStream part = new FileStream(path + PART, FileMode.OpenOrCreate, FileAccess.Write))
             {
@@ -351,6 +367,7 @@ namespace DownloadEngine
                 {
                     HttpWebRequest request = (HttpWebRequest)WebRequest.Create(m_url + string.Join("/", Array.ConvertAll(entry.Path.Split('/'), Uri.EscapeDataString)));
                     request.Proxy = null;
+                    request.CookieContainer = m_session;
                     if (part.Length > 0) request.AddRange(part.Length);
                     using (HttpWebResponse response = (HttpWebResponse)request.GetResponse())
                     using (Stream input = response.GetResponseStream())

@@ -23,25 +23,35 @@ namespace StoreServer
         }
 
         /// <summary>
-        /// The metafile of a game's patch version, for a game that the session's user owns.
+        /// The session's user must own the call's game.
         /// </summary>
-        [Route("GET", "/api/games/{gameId}/meta/{patchVer}")]
-        private void metafile(Call call)
+        private void requireOwner(Call call)
         {
             if (!Owns(RequireUser(call), call.Args["gameId"]))
             {
                 throw new HttpError(403, "您还没有购买这个游戏");
             }
+        }
+
+        /// <summary>
+        /// The metafile of a game's patch version, for a game that the session's user owns.
+        /// </summary>
+        [Route("GET", "/api/games/{gameId}/meta/{patchVer}")]
+        private void metafile(Call call)
+        {
+            requireOwner(call);
             MetaFile meta = MetaFile.FromFolder(gameFilesDir(call), call.Args["gameId"], int.Parse(call.Args["patchVer"]));
             Send(call, Encoding.UTF8.GetBytes(meta.ToString()), "text/plain; charset=utf-8", 200);
         }
 
         /// <summary>
-        /// One game file; "Range: bytes=from-[to]" gives 206 with that part.
+        /// One game file, for a game that the session's user owns; "Range: bytes=from-[to]" gives
+        /// 206 with that part.
         /// </summary>
         [Route("GET", "/files/{gameId}/{patchVer}/{rest}")]
         private void gameFile(Call call)
         {
+            requireOwner(call);
             string rest = call.Args["rest"];
             string path = Path.Combine(gameFilesDir(call), rest.Replace('/', Path.DirectorySeparatorChar));
             if (rest.Contains("..") || !File.Exists(path))

@@ -67,6 +67,11 @@ namespace seldanix.Tests
             HttpClient.getInstance().Login("lily", "lily-pass-9");
             Assert.Equal("您还没有购买这个游戏", Assert.ThrowsAny<Exception>(() => HttpClient.getInstance().downloadMetafile("201", "Nebula", 1, true)).Message);
             Assert.False(DownloadFileServer.searchMetaFile("Nebula", 0));
+            // Nor do its files come to her with a metafile got elsewhere.
+            Assert.Equal(ResultStatus.ERR_SUCCESS, server.addTask("201", "StarVoyage Nebula", 1, "StarVoyage Nebula", false));
+            Assert.Equal(ResultStatus.ERR_RECV, waitEnd("201").Result);
+            Assert.False(File.Exists(localFile("StarVoyage Nebula", "Nebula.pak")));
+            server.removeDownload("201", "StarVoyage Nebula", true);
         }
 
         [Fact]
@@ -88,6 +93,10 @@ namespace seldanix.Tests
             level[0] ^= 1;
             File.WriteAllBytes(localFile("StarVoyage", "data/level1.dat"), level);
             Assert.Equal(ResultStatus.ERR_CHECKSHA, server.check("StarVoyage"));
+            // Downloading again fetches the changed file anew.
+            Assert.Equal(ResultStatus.ERR_SUCCESS, server.addTask("101", "StarVoyage", 1, "StarVoyage", false));
+            Assert.Equal(TaskState.Finished, waitEnd("101").State);
+            Assert.Equal(ResultStatus.ERR_SUCCESS, server.check("StarVoyage"));
 
             server.removeDownload("101", "StarVoyage", true);
             Assert.False(Directory.Exists(Path.Combine(UserDir.downloadGameDir.FullName, "StarVoyage")));

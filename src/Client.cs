@@ -97,15 +97,23 @@ namespace seldanix
         // 服务器返回的游戏列表：本次登录的和上次登录保存在 UserDir.dir 下的
         private string m_gameListReply;
         private string m_lastGameListReply = "";
+        private LatestGameList m_latestGameList = new LatestGameList { gameList = new GameList() };
 
         /// <summary>
-        /// The games new since the previous login: the reply kept then against this login's.
-        /// Each is the same Game as in m_gameList.
+        /// The games new since the previous login, refilled at each login. Each is the same Game
+        /// as in m_gameList.
         /// </summary>
         public LatestGameList getLatestGameList()
         {
-            LatestGameList latest = new LatestGameList();
-            latest.gameList = new GameList();
+            return m_latestGameList;
+        }
+
+        /// <summary>
+        /// Compares the reply kept at the previous login against this login's.
+        /// </summary>
+        private void fillLatestGameList()
+        {
+            m_latestGameList.gameList.Clear();
             GameList compared = m_gameListReply == null ? null : GameList.compare(m_lastGameListReply, m_gameListReply);
             if (compared != null)
             {
@@ -114,11 +122,10 @@ namespace seldanix
                     Game owned = findGame(game.m_gameID);
                     if (owned != null)
                     {
-                        latest.gameList.Add(owned);
+                        m_latestGameList.gameList.Add(owned);
                     }
                 }
             }
-            return latest;
         }
 
         public void initGameList(Action callback)
@@ -136,7 +143,10 @@ namespace seldanix
                 else
                 {
                     m_lastGameListReply = File.Exists(gameListReplyFile()) ? File.ReadAllText(gameListReplyFile()) : "";
+                    // A login starts the list afresh: nothing of the previous user's games stays.
+                    m_gameList.Clear();
                     mergeGameList(operation.Result);
+                    fillLatestGameList();
                 }
                 callback();
             });

@@ -67,6 +67,8 @@ namespace seldanix.ViewModels
             // isUiUpdate is still false at this point, so this opens the store page in the browser
             // view.
             this.NavigteStoreView();
+            // At a relogin the tab strip still shows the tab of the logout.
+            setUiToStoreView();
         }
 
         public  int  SelectedIndex

@@ -240,21 +240,14 @@ namespace seldanix.ViewModels
                 if (RememberKey || AutoLogin)
                 {
                     pwd = MemoryPassword.EncryptDES(UserPassword);
-
-                    if (RememberKey)
-                    {
-                        Settings.Default.rememberKey = true;
-                    }
-                    if (AutoLogin)
-                    {
-                        Settings.Default.autoLogin = true;
-                    }
-                    Settings.Default.Save();
                 }
                 else
                 {
                     pwd = "";
                 }
+                Settings.Default.rememberKey = RememberKey;
+                Settings.Default.autoLogin = AutoLogin;
+                Settings.Default.Save();
                 user.UserPassword = pwd;
 
                 UserSettingFile.saveFile(user);

@@ -78,7 +78,7 @@ namespace seldanix.Tests
             TaskInfo info = waitEnd("101");
             Assert.Equal(TaskState.Finished, info.State);
             Assert.Equal(info.TotalBytes, info.DoneBytes);
-            foreach (string path in new[] { "StarVoyage.exe", "data/level1.dat" })
+            foreach (string path in new[] { "StarVoyage.cmd", "data/level1.dat" })
             {
                 Assert.Equal(File.ReadAllBytes(serverFile("101", 1, path)), File.ReadAllBytes(localFile("StarVoyage", path)));
             }
@@ -98,10 +98,10 @@ namespace seldanix.Tests
         public void UnfinishedDownloadComesBackSuspendedAndResumesToTheEnd()
         {
             HttpClient.getInstance().downloadMetafile("102", "RiverTown", 1, true);
-            byte[] setup = File.ReadAllBytes(serverFile("102", 1, "setup.exe"));
+            byte[] setup = File.ReadAllBytes(serverFile("102", 1, "setup.cmd"));
             // An earlier session stopped after 20 bytes.
             Directory.CreateDirectory(Path.Combine(UserDir.downloadGameDir.FullName, "RiverTown"));
-            File.WriteAllBytes(localFile("RiverTown", "setup.exe") + ".part", setup.Take(20).ToArray());
+            File.WriteAllBytes(localFile("RiverTown", "setup.cmd") + ".part", setup.Take(20).ToArray());
 
             Assert.True(server.restoreTask("102", "RiverTown"));
             TaskInfo info = server.progress("102");
@@ -115,7 +115,7 @@ namespace seldanix.Tests
             server.resume("102");
 
             Assert.Equal(TaskState.Finished, waitEnd("102").State);
-            Assert.Equal(setup, File.ReadAllBytes(localFile("RiverTown", "setup.exe")));
+            Assert.Equal(setup, File.ReadAllBytes(localFile("RiverTown", "setup.cmd")));
             Assert.False(server.restoreTask("102", "RiverTown"));
         }
     }

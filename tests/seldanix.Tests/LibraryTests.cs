@@ -95,7 +95,7 @@ namespace seldanix.Tests
             http.getGameIni("101", UserDir.gameShellDir + "\\101.ini");
             http.getGameShell("101", UserDir.gameShellDir + "\\GameShell_101.dll");
             GreenGameShell shell = new GreenGameShell("101", "StarVoyage");
-            string exe = UserDir.downloadGameDir + "\\StarVoyage\\StarVoyage.exe";
+            string exe = UserDir.downloadGameDir + "\\StarVoyage\\StarVoyage.cmd";
 
             Assert.Equal(exe, shell.getExeFile());
             Assert.False(shell.installed());

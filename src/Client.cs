@@ -136,6 +136,8 @@ namespace seldanix
                 return HttpClient.getInstance().getGameList();
             }, operation =>
             {
+                // A login starts the list afresh: nothing of the previous user's games stays.
+                m_gameList.Clear();
                 if (operation.Exception != null)
                 {
                     ErrorSevice.HandleException(operation.Exception.InnerExceptions[0].Message);
@@ -143,11 +145,9 @@ namespace seldanix
                 else
                 {
                     m_lastGameListReply = File.Exists(gameListReplyFile()) ? File.ReadAllText(gameListReplyFile()) : "";
-                    // A login starts the list afresh: nothing of the previous user's games stays.
-                    m_gameList.Clear();
                     mergeGameList(operation.Result);
-                    fillLatestGameList();
                 }
+                fillLatestGameList();
                 callback();
             });
         }

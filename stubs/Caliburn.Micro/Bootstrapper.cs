@@ -36,8 +36,6 @@ namespace Caliburn.Micro
 
             Configure();
             IoC.GetInstance = GetInstance;
-            IoC.GetAllInstances = GetAllInstances;
-            IoC.BuildUp = BuildUp;
 
             try
             {
@@ -56,7 +54,6 @@ namespace Caliburn.Micro
             if (app == null) return;
             // The root view is shown once every Startup handler (the App's own too) has run.
             app.Startup += (s, e) => app.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new System.Action(() => StartOnce(s, e)));
-            app.Exit += (s, e) => OnExit(s, e);
             // When created after Startup was raised (the app is already running), start from the dispatcher.
             app.Dispatcher.BeginInvoke(DispatcherPriority.Loaded, new System.Action(() => StartOnce(app, null)));
         }
@@ -108,16 +105,6 @@ namespace Caliburn.Micro
             throw new Exception(string.Format("Could not locate any instances of contract {0}.", contract));
         }
 
-        protected virtual IEnumerable<object> GetAllInstances(Type service)
-        {
-            return Container.GetExportedValues<object>(AttributedModelServices.GetContractName(service));
-        }
-
-        protected virtual void BuildUp(object instance)
-        {
-            Container.SatisfyImportsOnce(AttributedModelServices.CreatePart(instance));
-        }
-
         /// <summary>
         /// Shows the root view model. <paramref name="e"/> is the StartupEventArgs, or null when started after
         /// Startup (typed EventArgs so that this class loads without WPF, e.g. under Mono).
@@ -132,7 +119,5 @@ namespace Caliburn.Micro
             var root = IoC.GetInstance(typeof(TRootModel), null);
             IoC.Get<IWindowManager>().ShowWindow(root);
         }
-
-        protected virtual void OnExit(object sender, EventArgs e) { }
     }
 }

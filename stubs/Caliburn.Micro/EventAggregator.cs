@@ -21,7 +21,6 @@ namespace Caliburn.Micro
     {
         /// <summary>Subscribes every IHandle&lt;T&gt; that the instance implements.</summary>
         void Subscribe(object instance);
-        void Unsubscribe(object instance);
         /// <summary>Delivers the message, on the UI thread, to every subscriber that handles its type.</summary>
         void Publish(object message);
     }
@@ -39,11 +38,6 @@ namespace Caliburn.Micro
                 if (Alive().Any(s => ReferenceEquals(s, instance))) return;
                 subscribers.Add(new WeakReference(instance));
             }
-        }
-
-        public virtual void Unsubscribe(object instance)
-        {
-            lock (subscribers) subscribers.RemoveAll(w => { var t = w.Target; return t == null || ReferenceEquals(t, instance); });
         }
 
         public virtual void Publish(object message)
@@ -90,21 +84,9 @@ namespace Caliburn.Micro
             throw new InvalidOperationException("IoC is not initialized: no bootstrapper has been started.");
         };
 
-        public static Func<Type, IEnumerable<object>> GetAllInstances = service =>
-        {
-            throw new InvalidOperationException("IoC is not initialized: no bootstrapper has been started.");
-        };
-
-        public static System.Action<object> BuildUp = instance => { };
-
         public static T Get<T>(string key = null)
         {
             return (T)GetInstance(typeof(T), key);
-        }
-
-        public static IEnumerable<T> GetAll<T>()
-        {
-            return GetAllInstances(typeof(T)).Cast<T>();
         }
     }
 }

@@ -5,7 +5,6 @@ namespace Caliburn.Micro
     using System;
     using System.Collections.Generic;
     using System.Collections.ObjectModel;
-    using System.Collections.Specialized;
     using System.ComponentModel;
     using System.Linq.Expressions;
     using Expression = System.Linq.Expressions.Expression;
@@ -49,34 +48,6 @@ namespace Caliburn.Micro
         public BindableCollection() { }
         public BindableCollection(IEnumerable<T> collection) : base(collection) { }
 
-        public void AddRange(IEnumerable<T> items)
-        {
-            Execute.OnUIThread(() => { foreach (var item in items) base.InsertItem(Count, item); });
-        }
-
-        public void RemoveRange(IEnumerable<T> items)
-        {
-            Execute.OnUIThread(() =>
-            {
-                foreach (var item in items)
-                {
-                    int index = IndexOf(item);
-                    if (index >= 0) base.RemoveItem(index);
-                }
-            });
-        }
-
-        /// <summary>Tells the bindings that the whole collection changed.</summary>
-        public void Refresh()
-        {
-            Execute.OnUIThread(() =>
-            {
-                OnPropertyChanged(new PropertyChangedEventArgs("Count"));
-                OnPropertyChanged(new PropertyChangedEventArgs("Item[]"));
-                OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
-            });
-        }
-
         protected override void InsertItem(int index, T item) { Execute.OnUIThread(() => base.InsertItem(index, item)); }
         protected override void SetItem(int index, T item) { Execute.OnUIThread(() => base.SetItem(index, item)); }
         protected override void RemoveItem(int index) { Execute.OnUIThread(() => base.RemoveItem(index)); }
@@ -103,18 +74,6 @@ namespace Caliburn.Micro
             }
             if (dispatcher == null) action();
             else InvokeOn(dispatcher, action);
-        }
-
-        /// <summary>True when there is no UI dispatcher or the caller runs on it.</summary>
-        public static bool InDesignModeOrOnUIThread()
-        {
-            if (wpfMissing) return true;
-            try { return ForeignDispatcher() == null; }
-            catch (Exception e) when (e is System.IO.FileNotFoundException || e is TypeLoadException || e is System.IO.FileLoadException)
-            {
-                wpfMissing = true;
-                return true;
-            }
         }
 
         // Kept apart so that the WPF assemblies are only needed when these run.

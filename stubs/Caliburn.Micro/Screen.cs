@@ -54,6 +54,7 @@ namespace Caliburn.Micro
         readonly Dictionary<object, object> views = new Dictionary<object, object>();
         string displayName;
         bool isActive;
+        bool isInitialized;
         object parent;
 
         public virtual string DisplayName
@@ -68,8 +69,6 @@ namespace Caliburn.Micro
             private set { isActive = value; NotifyOfPropertyChange("IsActive"); }
         }
 
-        public bool IsInitialized { get; private set; }
-
         public virtual object Parent
         {
             get { return parent; }
@@ -79,9 +78,9 @@ namespace Caliburn.Micro
         void IActivate.Activate()
         {
             if (IsActive) return;
-            if (!IsInitialized)
+            if (!isInitialized)
             {
-                IsInitialized = true;
+                isInitialized = true;
                 OnInitialize();
             }
             IsActive = true;
@@ -207,11 +206,6 @@ namespace Caliburn.Micro
 
         public abstract void ActivateItem(T item);
         public abstract void DeactivateItem(T item, bool close);
-
-        public void CloseItem(T item)
-        {
-            DeactivateItem(item, true);
-        }
 
         void IConductor.ActivateItem(object item) { ActivateItem((T)item); }
         void IConductor.DeactivateItem(object item, bool close) { DeactivateItem((T)item, close); }

@@ -84,24 +84,18 @@ namespace Caliburn.Micro
         public static readonly DependencyProperty ModelProperty = DependencyProperty.RegisterAttached(
             "Model", typeof(object), typeof(View), new PropertyMetadata(null, OnModelChanged));
 
-        public static readonly DependencyProperty ContextProperty = DependencyProperty.RegisterAttached(
-            "Context", typeof(object), typeof(View), new PropertyMetadata(null, OnContextChanged));
-
         public static object GetModel(DependencyObject d) { return d.GetValue(ModelProperty); }
         public static void SetModel(DependencyObject d, object value) { d.SetValue(ModelProperty, value); }
-        public static object GetContext(DependencyObject d) { return d.GetValue(ContextProperty); }
-        public static void SetContext(DependencyObject d, object value) { d.SetValue(ContextProperty, value); }
 
-        static void OnModelChanged(DependencyObject d, DependencyPropertyChangedEventArgs e) { Show(d, e.NewValue, GetContext(d)); }
-        static void OnContextChanged(DependencyObject d, DependencyPropertyChangedEventArgs e) { Show(d, GetModel(d), e.NewValue); }
+        static void OnModelChanged(DependencyObject d, DependencyPropertyChangedEventArgs e) { Show(d, e.NewValue); }
 
-        static void Show(DependencyObject host, object model, object context)
+        static void Show(DependencyObject host, object model)
         {
             object content = model;
             if (model != null && !(model is string) && !(model is UIElement) && !model.GetType().IsValueType)
             {
-                var view = ViewLocator.LocateForModel(model, host, context);
-                ViewModelBinder.Bind(model, view, context);
+                var view = ViewLocator.LocateForModel(model, host, null);
+                ViewModelBinder.Bind(model, view, null);
                 content = view;
             }
             var contentControl = host as ContentControl;

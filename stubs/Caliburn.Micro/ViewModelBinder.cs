@@ -22,15 +22,13 @@ namespace Caliburn.Micro
         static readonly DependencyProperty BoundModelProperty = DependencyProperty.RegisterAttached(
             "BoundModel", typeof(object), typeof(ViewModelBinder), new PropertyMetadata(null));
 
-        public static bool ApplyConventionsByDefault = true;
-
         public static void Bind(object viewModel, DependencyObject view, object context)
         {
             var element = view as FrameworkElement;
             if (element != null)
             {
                 element.DataContext = viewModel;
-                if (ApplyConventionsByDefault && !ReferenceEquals(element.GetValue(BoundModelProperty), viewModel))
+                if (!ReferenceEquals(element.GetValue(BoundModelProperty), viewModel))
                 {
                     element.SetValue(BoundModelProperty, viewModel);
                     ApplyConventions(viewModel, element);

@@ -25,25 +25,11 @@ namespace Jayrock.Json
             set { Put(key, value); }
         }
 
-        public int Count { get { return _names.Count; } }
-        public ICollection<string> Names { get { return _names.AsReadOnly(); } }
-        public bool Contains(string key) { return key != null && _values.ContainsKey(key); }
-
         public void Put(string key, object value)
         {
             if (key == null) throw new ArgumentNullException("key");
             if (!_values.ContainsKey(key)) _names.Add(key);
             _values[key] = value;
-        }
-
-        /// <summary>Same as Put; lets collection initializers be written as { {"a", 1} }.</summary>
-        public void Add(string key, object value) { Put(key, value); }
-
-        public bool Remove(string key)
-        {
-            if (key == null || !_values.Remove(key)) return false;
-            _names.Remove(key);
-            return true;
         }
 
         /// <summary>Reads one JSON object from the reader and adds its members to this object.</summary>
@@ -69,18 +55,16 @@ namespace Jayrock.Json
     public class JsonArray : List<object>
     {
         public JsonArray() { }
-        public JsonArray(IEnumerable<object> items) : base(items) { }
 
         public int Length { get { return Count; } }
         public JsonObject GetObject(int index) { return this[index] as JsonObject; }
         public string GetString(int index) { object v = this[index]; return v == null ? null : v.ToString(); }
-        public void Put(object value) { Add(value); }
 
         public override string ToString() { return JsonText.Write(this); }
     }
 
     /// <summary>A JSON number, kept as its JSON text.</summary>
-    public sealed class JsonNumber : IConvertible
+    public sealed class JsonNumber
     {
         private readonly string _text;
 
@@ -92,31 +76,7 @@ namespace Jayrock.Json
 
         private string Text { get { return _text; } }
 
-        public int ToInt32() { return Convert.ToInt32(ToDecimal()); }
-        public long ToInt64() { return Convert.ToInt64(ToDecimal()); }
-        public double ToDouble() { return double.Parse(Text, NumberStyles.Float, CultureInfo.InvariantCulture); }
-        public decimal ToDecimal() { return decimal.Parse(Text, NumberStyles.Float, CultureInfo.InvariantCulture); }
-
         public override string ToString() { return Text; }
-
-        // IConvertible, so Convert.ToInt32(number) and friends work too.
-        TypeCode IConvertible.GetTypeCode() { return TypeCode.Object; }
-        bool IConvertible.ToBoolean(IFormatProvider p) { return ToDouble() != 0; }
-        byte IConvertible.ToByte(IFormatProvider p) { return Convert.ToByte(ToDecimal()); }
-        char IConvertible.ToChar(IFormatProvider p) { return Convert.ToChar(ToInt32()); }
-        DateTime IConvertible.ToDateTime(IFormatProvider p) { throw new InvalidCastException(); }
-        decimal IConvertible.ToDecimal(IFormatProvider p) { return ToDecimal(); }
-        double IConvertible.ToDouble(IFormatProvider p) { return ToDouble(); }
-        short IConvertible.ToInt16(IFormatProvider p) { return Convert.ToInt16(ToDecimal()); }
-        int IConvertible.ToInt32(IFormatProvider p) { return ToInt32(); }
-        long IConvertible.ToInt64(IFormatProvider p) { return ToInt64(); }
-        sbyte IConvertible.ToSByte(IFormatProvider p) { return Convert.ToSByte(ToDecimal()); }
-        float IConvertible.ToSingle(IFormatProvider p) { return (float)ToDouble(); }
-        string IConvertible.ToString(IFormatProvider p) { return Text; }
-        object IConvertible.ToType(Type t, IFormatProvider p) { return Convert.ChangeType(ToDecimal(), t, p); }
-        ushort IConvertible.ToUInt16(IFormatProvider p) { return Convert.ToUInt16(ToDecimal()); }
-        uint IConvertible.ToUInt32(IFormatProvider p) { return Convert.ToUInt32(ToDecimal()); }
-        ulong IConvertible.ToUInt64(IFormatProvider p) { return Convert.ToUInt64(ToDecimal()); }
     }
 
     /// <summary>Reads JSON values.</summary>

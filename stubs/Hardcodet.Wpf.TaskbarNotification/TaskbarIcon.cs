@@ -1,40 +1,18 @@
 // Stand-in for Hardcodet's TaskbarIcon (WPF NotifyIcon), written for this project: there is no
-// tray icon; it keeps the properties the views may set, and ShowCustomBalloon shows the balloon
-// in a Popup at the bottom right of the work area until the timeout ends.
+// tray icon; ShowCustomBalloon shows the balloon in a Popup at the bottom right of the work area
+// until the timeout ends.
 using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
-using System.Windows.Media;
 using System.Windows.Threading;
 
 namespace Hardcodet.Wpf.TaskbarNotification
 {
-    public class TaskbarIcon : FrameworkElement, IDisposable
+    public class TaskbarIcon : FrameworkElement
     {
-        public static readonly DependencyProperty IconSourceProperty = DependencyProperty.Register(
-            "IconSource", typeof(ImageSource), typeof(TaskbarIcon));
-
-        public static readonly DependencyProperty ToolTipTextProperty = DependencyProperty.Register(
-            "ToolTipText", typeof(string), typeof(TaskbarIcon));
-
         private Popup _popup;
         private DispatcherTimer _timer;
-
-        public ImageSource IconSource
-        {
-            get { return (ImageSource)GetValue(IconSourceProperty); }
-            set { SetValue(IconSourceProperty, value); }
-        }
-
-        public string ToolTipText
-        {
-            get { return (string)GetValue(ToolTipTextProperty); }
-            set { SetValue(ToolTipTextProperty, value); }
-        }
-
-        /// <summary>The balloon being shown, or null.</summary>
-        public UIElement CustomBalloon { get { return _popup == null ? null : _popup.Child; } }
 
         /// <summary>Shows the balloon; a null timeout keeps it open until CloseBalloon.</summary>
         public void ShowCustomBalloon(UIElement balloon, PopupAnimation animation, int? timeout)
@@ -84,11 +62,6 @@ namespace Hardcodet.Wpf.TaskbarNotification
                 _popup.Child = null;
                 _popup = null;
             }
-        }
-
-        public void Dispose()
-        {
-            CloseBalloon();
         }
     }
 }

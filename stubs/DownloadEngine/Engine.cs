@@ -18,7 +18,6 @@ namespace DownloadEngine
     public static class Result
     {
         public const int ERR_SUCCESS = 0;
-        public const int ERR_FAILED = -1;
         public const int ERR_ARGUMENT = -2;
         public const int ERR_RECV = -8;
         public const int ERR_FILE = -15;

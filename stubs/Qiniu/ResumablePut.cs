@@ -23,7 +23,6 @@ namespace Qiniu.RPC
         public CallRet(HttpStatusCode statusCode, Exception e)
         {
             StatusCode = statusCode;
-            Exception = e;
             Response = e == null ? "" : e.Message;
             OK = false;
         }
@@ -31,7 +30,6 @@ namespace Qiniu.RPC
         public bool OK { get; private set; }
         public string Response { get; private set; }
         public HttpStatusCode StatusCode { get; private set; }
-        public Exception Exception { get; private set; }
     }
 }
 

@@ -36,18 +36,9 @@ namespace Caliburn.Micro
 
             Configure();
             IoC.GetInstance = GetInstance;
-
-            try
-            {
-                HookApplication();
-            }
-            catch (Exception e) when (e is System.IO.FileNotFoundException || e is TypeLoadException || e is System.IO.FileLoadException)
-            {
-                // No WPF (e.g. under Mono): the container and IoC still work, nothing is shown.
-            }
+            HookApplication();
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         void HookApplication()
         {
             var app = Application.Current;
@@ -107,7 +98,7 @@ namespace Caliburn.Micro
 
         /// <summary>
         /// Shows the root view model. <paramref name="e"/> is the StartupEventArgs, or null when started after
-        /// Startup (typed EventArgs so that this class loads without WPF, e.g. under Mono).
+        /// Startup.
         /// </summary>
         protected virtual void OnStartup(object sender, EventArgs e)
         {

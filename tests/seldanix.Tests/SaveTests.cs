@@ -104,7 +104,8 @@ namespace seldanix.Tests
         [Fact]
         public void NoSaveOfTheGameAnswersFalseAndWritesNothing()
         {
-            // Nothing is uploaded for this game: refused without a session (401) and with one (404).
+            // A logged-in user who has uploaded no save of this game: the server answers 404.
+            Assert.NotNull(HttpClient.getInstance().Login("tester", "xingfan2026"));
             Assert.False(HttpClient.getInstance().NotifyZallavexOfSavefileDownload("102", "河畔小镇"));
             Assert.False(File.Exists(Path.Combine(UserDir.saveDir.FullName, "河畔小镇.txt")));
         }

@@ -215,6 +215,8 @@ namespace DownloadEngine
         private Thread m_thread;
         private volatile bool m_stop;
         private long m_done;
+        // The files that the last count found in place and whole, which fetch skips.
+        private readonly HashSet<MetaFile.Entry> m_doneFiles = new HashSet<MetaFile.Entry>();
         private TaskState m_state = TaskState.Suspended;
         private int m_result = Result.ERR_SUCCESS;
         private long m_speedBytes;
@@ -237,24 +239,22 @@ namespace DownloadEngine
         }
 
         /// <summary>
-        /// A file in place is done when its size and SHA-1 are the metafile's.
-        /// </summary>
-        private static bool isDone(string path, MetaFile.Entry entry)
-        {
-            return File.Exists(path) && new FileInfo(path).Length == entry.Size && MetaFile.Sha1Of(path) == entry.Sha1;
-        }
-
-        /// <summary>
-        /// Whole files that are done and the partial files count as done.
+        /// Files in place whose size and SHA-1 are the metafile's, and the partial files, count as
+        /// done.
         /// </summary>
         private long countDone()
         {
             long done = 0;
+            m_doneFiles.Clear();
             foreach (MetaFile.Entry entry in m_meta.Files)
             {
                 FileInfo file = new FileInfo(localPath(m_dir, entry));
                 FileInfo part = new FileInfo(file.FullName + PART);
-                done += isDone(file.FullName, entry) ? entry.Size : part.Exists ? Math.Min(part.Length, entry.Size) : 0;
+                if (file.Exists && file.Length == entry.Size && MetaFile.Sha1Of(file.FullName) == entry.Sha1)
+                {
+                    m_doneFiles.Add(entry);
+                }
+                done += m_doneFiles.Contains(entry) ? entry.Size : part.Exists ? Math.Min(part.Length, entry.Size) : 0;
             }
             return done;
         }
@@ -352,7 +352,7 @@ namespace DownloadEngine
         private bool fetch(MetaFile.Entry entry)
         {
             string path = localPath(m_dir, entry);
-            if (isDone(path, entry)) return true;
+            if (m_doneFiles.Contains(entry)) return true;
             Directory.CreateDirectory(Path.GetDirectoryName(path));
             using (FileStream part = new FileStream(path + PART, FileMode.OpenOrCreate, FileAccess.Write))
             {

@@ -83,7 +83,13 @@ namespace seldanix.Configuration
         private string getTotalPhysicalMemory()
         {
             string phicicalMemory = getInfo("Win32_ComputerSystem", "TotalPhysicalMemory");
-            return ((Convert.ToUInt64(phicicalMemory) / 1024 / 1024)).ToString();
+            ulong memory;
+            // A failed query gives getInfo's placeholder, which is passed on as it is.
+            if (!UInt64.TryParse(phicicalMemory, out memory))
+            {
+                return phicicalMemory;
+            }
+            return ((memory / 1024 / 1024)).ToString();
         }
 
         private string getOsInfo()
@@ -242,8 +248,10 @@ namespace seldanix.Configuration
                             tiny = int.Parse(version[2]);
                         }
                     }
+                    k.Close();
 
                 }
+                regkey.Close();
 
                 dot_net_ver_major = major.ToString();
                 dot_net_ver_minor = minor.ToString();
@@ -266,6 +274,7 @@ namespace seldanix.Configuration
                 String dXVersionKey;
 
                 dXVersionKey = (String)regkey.GetValue("Version");
+                regkey.Close();
                 string[] version = dXVersionKey.Split('.');
 
                 dx_ver_major = version[0];

@@ -98,6 +98,10 @@ namespace seldanix.Tests
             Assert.True(Client.getInstance().sendErrorLog());
             Assert.Equal("", File.ReadAllText(ErrorLog.errorLogFile));
             Assert.Contains("upload me", uploaded("lily", "errorLog.txt"));
+
+            // Where the machine can't be queried (WMI here), its entries are sent as unknown.
+            Assert.True(Client.getInstance().sendClientData());
+            Assert.Contains("\"ram\":\"unknowInfo\"", uploaded("lily", "computer.json"));
         }
     }
 }

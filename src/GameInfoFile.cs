@@ -15,10 +15,11 @@ namespace seldanix
             {
                 if (File.Exists(filePath))
                 {
-                    FileStream fileStream = new FileStream(filePath, FileMode.Open, FileAccess.Read);
-                    BinaryFormatter formatter = new BinaryFormatter();
-                    gameInfo = (GameInfo)formatter.Deserialize(fileStream);//反序列化
-                    fileStream.Close();
+                    using (FileStream fileStream = new FileStream(filePath, FileMode.Open, FileAccess.Read))
+                    {
+                        BinaryFormatter formatter = new BinaryFormatter();
+                        gameInfo = (GameInfo)formatter.Deserialize(fileStream);//反序列化
+                    }
                 }
             }
             catch (Exception e)
@@ -40,10 +41,11 @@ namespace seldanix
             {
                 string filePath = UserDir.gameInfo.ToString() + "/GameInfo_" + gameInfo.gameID + ".dat";
 
-                FileStream fileStream = new FileStream(filePath, FileMode.Create, FileAccess.Write);
-                BinaryFormatter formatter = new BinaryFormatter();
-                formatter.Serialize(fileStream, gameInfo);//可以把一个对象序列化并且存在内存或者文件上
-                fileStream.Close();
+                using (FileStream fileStream = new FileStream(filePath, FileMode.Create, FileAccess.Write))
+                {
+                    BinaryFormatter formatter = new BinaryFormatter();
+                    formatter.Serialize(fileStream, gameInfo);//可以把一个对象序列化并且存在内存或者文件上
+                }
             }
             catch (Exception e)
             {

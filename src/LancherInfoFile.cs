@@ -21,11 +21,11 @@ namespace seldanix
             {
                 if (File.Exists(fileName))
                 {
-                    FileStream fileStream = new FileStream(fileName, FileMode.Open, FileAccess.Read);
-                    BinaryFormatter formatter = new BinaryFormatter();
-                    lancher = (List<LancherInfo>)formatter.Deserialize(fileStream);//反序列化
-
-                    fileStream.Close();
+                    using (FileStream fileStream = new FileStream(fileName, FileMode.Open, FileAccess.Read))
+                    {
+                        BinaryFormatter formatter = new BinaryFormatter();
+                        lancher = (List<LancherInfo>)formatter.Deserialize(fileStream);//反序列化
+                    }
                 }
             }
             catch (Exception e)
@@ -49,10 +49,11 @@ namespace seldanix
         {
             try
             {
-                FileStream fileStream = new FileStream(fileName, FileMode.Create, FileAccess.Write);
-                BinaryFormatter formatter = new BinaryFormatter();
-                formatter.Serialize(fileStream, lancher);//可以把一个对象序列化并且存在内存或者文件上
-                fileStream.Close();
+                using (FileStream fileStream = new FileStream(fileName, FileMode.Create, FileAccess.Write))
+                {
+                    BinaryFormatter formatter = new BinaryFormatter();
+                    formatter.Serialize(fileStream, lancher);//可以把一个对象序列化并且存在内存或者文件上
+                }
             }
             catch (Exception e)
             {

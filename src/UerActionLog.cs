@@ -18,10 +18,11 @@ namespace seldanix
                 {
                     userActionLogFileDir.Create();
                 }
-                sw=new StreamWriter(userActionLogFile, true);
-                sw.Write("{0},{1},{2}\r\n", Convert.ToInt32(userAction.m_actionType).ToString(), userAction.m_actionObject,userAction.m_createTime);
-                sw.Flush();
-                sw.Close();
+                using (sw=new StreamWriter(userActionLogFile, true))
+                {
+                    sw.Write("{0},{1},{2}\r\n", Convert.ToInt32(userAction.m_actionType).ToString(), userAction.m_actionObject,userAction.m_createTime);
+                    sw.Flush();
+                }
                 result = true;
             }
             catch (Exception e)

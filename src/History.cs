@@ -53,7 +53,7 @@ namespace seldanix
             if (CanGoback())
             {
                 // Marks the next browser Navigated event as a history move so it is not recorded
-                // again; the handler resets the flag.
+                // again; the handler resets the flag, or operatorNavigate does for a non-web entry.
                 this.m_NavType = NavType.OtherType;
                 this.forwardStack.Push(this.m_nowNode);
                 this.m_nowNode = this.backStack.Pop();
@@ -126,6 +126,8 @@ namespace seldanix
             }
             else
             {
+                // No browser navigation follows, so no Navigated event will reset the flag.
+                this.m_NavType = NavType.CommonType;
                 this.m_frame.Navigate(this.m_nowNode.address);
             }
         }

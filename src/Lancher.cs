@@ -115,7 +115,7 @@ namespace seldanix
             catch (Exception ex)
             {
                 Client.getInstance().closePrecessWindow();
-
+                ErrorSevice.HandleException(ex);
             }
 
         }
@@ -179,8 +179,9 @@ namespace seldanix
         }
 
         /// <summary>
-        /// Runs the shell's uninstall command through "cmd /c" with no window. An MsiExec command
-        /// using /I (install) is switched to /X so that it removes the product instead.
+        /// Runs the shell's uninstall command through "cmd /c" with no window, quoted as a whole
+        /// as in revoke. An MsiExec command using /I (install) is switched to /X so that it
+        /// removes the product instead.
         /// </summary>
         public void uninstall()
         {
@@ -192,7 +193,7 @@ namespace seldanix
                 {
                     uninstallString = uninstallString.Replace("/I", "/X");
                 }
-                ProcessStartInfo info = new ProcessStartInfo("cmd", "/c " + uninstallString); //这里处理cmd的提示信息
+                ProcessStartInfo info = new ProcessStartInfo("cmd", "/c \"" + uninstallString + "\""); //这里处理cmd的提示信息
                 info.RedirectStandardOutput = true;
                 info.UseShellExecute = false;
                 info.CreateNoWindow = true;
@@ -376,7 +377,9 @@ namespace seldanix
 
         /// <summary>
         /// Runs the game exe with "/revoke" through cmd with no window. The path is quoted so
-        /// spaces in it survive. The status returns to Installed on exit, whatever the outcome.
+        /// spaces in it survive, and the whole command is quoted again, since cmd /c strips the
+        /// outer quotes of a command that holds "(" or ")", as "Program Files (x86)" does. The
+        /// status returns to Installed on exit, whatever the outcome.
         /// </summary>
         public void revoke()
         {
@@ -385,7 +388,7 @@ namespace seldanix
 
                 FileInfo info = new FileInfo(gameShell.getExeFile());
                 string args = "\"" + info.FullName + "\"" + "  /revoke";
-                ProcessStartInfo pinfo = new ProcessStartInfo("cmd", "/c " + args); //这里处理cmd的提示信息
+                ProcessStartInfo pinfo = new ProcessStartInfo("cmd", "/c \"" + args + "\""); //这里处理cmd的提示信息
                 pinfo.RedirectStandardOutput = true;
                 pinfo.UseShellExecute = false;
                 pinfo.CreateNoWindow = true;

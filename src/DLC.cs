@@ -210,7 +210,7 @@ namespace seldanix
 
         /// <summary>
         /// Copies display fields only; ids, purchase state, status and patch versions keep their
-        /// current values.
+        /// current values. The bound views are told afterwards.
         /// </summary>
         public void update(DLC dlc) {
             releaseTime = dlc.releaseTime;
@@ -220,6 +220,8 @@ namespace seldanix
             name = dlc.name;
             imageUri = dlc.imageUri;
             title = dlc.title;
+            // An empty name tells the bound views that every property may have changed.
+            NotifyPropertyChanged(String.Empty);
         }
 
         public void viewDlc()

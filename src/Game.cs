@@ -862,7 +862,7 @@ namespace seldanix
             set
             {
                 newsList = value;
-                NotifyOfPropertyChange(() => NewsList);
+                NotifyPropertyChanged("NewsList");
             }
         }
 
@@ -876,7 +876,7 @@ namespace seldanix
             set
             {
                 dLCList = value;
-                NotifyOfPropertyChange(() => DLCList);
+                NotifyPropertyChanged("DLCList");
             }
         }
 
@@ -889,7 +889,7 @@ namespace seldanix
             set
             {
                 gameAchvs = value;
-                NotifyOfPropertyChange(() => GameAchvs);
+                NotifyPropertyChanged("GameAchvs");
             }
         }
 

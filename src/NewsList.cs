@@ -36,7 +36,7 @@ namespace seldanix
             }
             , (operation) =>
             {
-                if (operation.Result != null)
+                if (operation.Exception == null && operation.Result != null)
                 {
                     foreach (News tempNews in operation.Result)
                     {

@@ -87,7 +87,7 @@ namespace seldanix.DialogWindows
                 // A missing file or an extension other than ".exe" only warns; answering Yes still
                 // accepts the path.
                 if (!File.Exists(m_localGame.Path) || 
-                    extension == null || !extension.Equals(".exe"))
+                    extension == null || !extension.Equals(".exe", StringComparison.OrdinalIgnoreCase))
                 {
                     result = Microsoft.Windows.Controls.MessageBox.Show(
                                            "该游戏路径有可能导致游戏无法运行，仍然继续？",

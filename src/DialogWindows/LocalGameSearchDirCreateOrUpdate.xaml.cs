@@ -50,6 +50,8 @@ namespace seldanix.DialogWindows
             DataContext = SearchDir;
             m_LocalGameSearchDir.PropertyChanged += 
                             new PropertyChangedEventHandler(m_LocalGameSearchDir_PropertyChanged);
+            // The dir outlives the dialog, so the handler goes when the dialog closes.
+            Closed += (sender, e) => m_LocalGameSearchDir.PropertyChanged -= m_LocalGameSearchDir_PropertyChanged;
         }
 
         /// <summary>

@@ -122,8 +122,11 @@ namespace seldanix.ViewModels
 
         public void DoubleClick()
         {
-            // Uses the stored index directly, so with no selection the index is -1 and the lookup
-            // throws.
+            // With no selection the index is -1, and there is no game to start.
+            if (this.selectedIndex < 0)
+            {
+                return;
+            }
             Game game = this.BindingGameList[this.selectedIndex];
             Game.startGame(game); 
         }

@@ -97,7 +97,7 @@ namespace seldanix.ViewModels
         protected override void OnViewLoaded(object view)
         {
             base.OnViewLoaded(view);
-            if (Settings.Default.autoLogin)
+            if (AutoLogin)
             {
                 login();
             }
@@ -149,7 +149,14 @@ namespace seldanix.ViewModels
 
                     App.httpSheduler.EnqueueNetworkJob(
                         () => { HttpClient.getInstance().getDownloadIni(); },
-                        (Task operation3) => { DownloadServer.getInstance().downloadSeverInit(UserDir.downloadDir.FullName,Convert.ToUInt32(userInfoManager.acountIDForStore), userInfoManager.loginName);
+                        (Task operation3) => {
+                            if (operation3.Exception != null)
+                            {
+                                loginFaultUIUpdata();
+                                Microsoft.Windows.Controls.MessageBox.Show(operation3.Exception.InnerExceptions[0].Message, "盒子游戏", MessageBoxButton.OK, MessageBoxImage.Exclamation);
+                                return;
+                            }
+                            DownloadServer.getInstance().downloadSeverInit(UserDir.downloadDir.FullName,Convert.ToUInt32(userInfoManager.acountIDForStore), userInfoManager.loginName);
                             Client.getInstance().initGameList(loginSuccessUIUpdata);
                         });
 

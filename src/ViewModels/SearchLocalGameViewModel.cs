@@ -183,8 +183,8 @@ namespace seldanix.ViewModels
             if (AssosiateCommunityGroup)
             {
                 App.httpSheduler.EnqueueNetworkJob<bool>(() => {
-                    // The whole raw search list is passed here, checked or not.
-                    return HttpClient.getInstance().associateCommunityGroup(LocalGameSearchTempResult); 
+                    // Only the games the user kept checked, as added above.
+                    return HttpClient.getInstance().associateCommunityGroup(LocalGameSearchTempResult.Where(e => e.Checked).ToList()); 
                 }, operation =>
                 {
                     var result = operation.Result;
@@ -225,9 +225,11 @@ namespace seldanix.ViewModels
                     try
                     {
                         var objectJson = new JsonObject();
-                        StreamReader sr_read = File.OpenText(UserDir.localGameListPathString);
-                        JsonTextReader reader = new JsonTextReader(sr_read);
-                        objectJson.Import(reader);
+                        using (StreamReader sr_read = File.OpenText(UserDir.localGameListPathString))
+                        {
+                            JsonTextReader reader = new JsonTextReader(sr_read);
+                            objectJson.Import(reader);
+                        }
                         foreach (JsonObject o in (objectJson["games"] as JsonArray))
                         {
                             result[o["_id"] as String] = o;
@@ -242,9 +244,11 @@ namespace seldanix.ViewModels
                     try
                     {
                         var objectJson = new JsonObject();
-                        StreamReader sr_read = File.OpenText(UserDir.localGameListIncPathString);
-                        JsonTextReader reader = new JsonTextReader(sr_read);
-                        objectJson.Import(reader);
+                        using (StreamReader sr_read = File.OpenText(UserDir.localGameListIncPathString))
+                        {
+                            JsonTextReader reader = new JsonTextReader(sr_read);
+                            objectJson.Import(reader);
+                        }
                         foreach (JsonObject o in (objectJson["games"] as JsonArray))
                         {
                             result[o["_id"] as String] = o;

@@ -31,6 +31,9 @@ namespace seldanix.ViewModels
         private string savePath;
         private string deleteFileUrl;
 
+        // Set when the queued upload has ended: true only when the server kept the save.
+        private TaskCompletionSource<bool> uploadFinished = new TaskCompletionSource<bool>();
+
         private readonly String uploadString = "存档上传";
         private readonly String downloadString = "存档恢复";
 
@@ -78,10 +81,18 @@ namespace seldanix.ViewModels
                 if (Title == uploadString)
                 {
                     UploadToCloud();
+                    if (!uploadFinished.Task.Result)
+                    {
+                        throw new IOException(StatusText);
+                    }
                 }
                 else
                 {
-                    DownloadFromCloud();
+                    // A failed download leaves no new zip, so nothing is restored.
+                    if (!DownloadFromCloud())
+                    {
+                        throw new IOException("存档下载失败");
+                    }
 
 
                     if (!Directory.Exists(Path))
@@ -214,6 +225,8 @@ namespace seldanix.ViewModels
             ,(operation)=>
             {
                 StatusText+="...";
+                // An upload that ended without PutFinished counts as failed.
+                uploadFinished.TrySetResult(false);
             });
 
 
@@ -221,8 +234,10 @@ namespace seldanix.ViewModels
 
         public void DownloadSaveFile(string address,string fileName)
         {
-            WebClient client = new WebClient();
-            client.DownloadFile(address,fileName);
+            using (WebClient client = new WebClient())
+            {
+                client.DownloadFile(address,fileName);
+            }
         }
 
         public bool CanUploadToCloud { get; set; }
@@ -324,11 +339,13 @@ namespace seldanix.ViewModels
                 {
                     StatusText = "上传失败，请查看是否登录星岚，并重试";
                 }
+                uploadFinished.TrySetResult(result);
 
             }
             else
             {
                 StatusText = "上传失败，请重试";
+                uploadFinished.TrySetResult(false);
             }
 
             this.CanUploadToCloud = true;

@@ -250,11 +250,12 @@ namespace DownloadEngine
             {
                 FileInfo file = new FileInfo(localPath(m_dir, entry));
                 FileInfo part = new FileInfo(file.FullName + PART);
-                if (file.Exists && file.Length == entry.Size && MetaFile.Sha1Of(file.FullName) == entry.Sha1)
+                bool whole = file.Exists && file.Length == entry.Size && MetaFile.Sha1Of(file.FullName) == entry.Sha1;
+                if (whole)
                 {
                     m_doneFiles.Add(entry);
                 }
-                done += m_doneFiles.Contains(entry) ? entry.Size : part.Exists ? Math.Min(part.Length, entry.Size) : 0;
+                done += whole ? entry.Size : part.Exists ? Math.Min(part.Length, entry.Size) : 0;
             }
             return done;
         }

@@ -46,8 +46,7 @@ namespace Caliburn.Micro
             var hooks = new List<KeyValuePair<EventInfo, Delegate>>();
             foreach (var message in Parse(e.NewValue as string))
             {
-                var parsed = message;
-                hooks.Add(AttachTrigger(d, parsed.Event ?? DefaultEventOf(d), (source, args) => Fire(parsed, source, args)));
+                hooks.Add(AttachTrigger(d, message.Event ?? DefaultEventOf(d), (source, args) => Fire(message, source, args)));
             }
             d.SetValue(HooksProperty, hooks);
         }

@@ -27,13 +27,13 @@ namespace Caliburn.Micro
     /// </summary>
     public class WindowManager : IWindowManager
     {
-        class WindowState
+        class ShownWindowState
         {
             public bool Dialog;
             public bool Closed;
         }
 
-        static readonly ConditionalWeakTable<object, WindowState> states = new ConditionalWeakTable<object, WindowState>(); // keyed by Window
+        static readonly ConditionalWeakTable<object, ShownWindowState> states = new ConditionalWeakTable<object, ShownWindowState>(); // keyed by Window
 
         public virtual bool? ShowDialog(object rootModel, object context = null, IDictionary<string, object> settings = null)
         {
@@ -59,7 +59,7 @@ namespace Caliburn.Micro
         static Window OpenWindowOf(object view)
         {
             var window = WindowOf(view);
-            WindowState state;
+            ShownWindowState state;
             return window != null && states.TryGetValue(window, out state) && !state.Closed && !state.Dialog ? window : null;
         }
 
@@ -90,7 +90,7 @@ namespace Caliburn.Micro
                 };
             }
             states.Remove(window);
-            states.Add(window, new WindowState { Dialog = isDialog });
+            states.Add(window, new ShownWindowState { Dialog = isDialog });
 
             if (rootModel is IHaveDisplayName
                 && window.ReadLocalValue(Window.TitleProperty) == DependencyProperty.UnsetValue
@@ -105,7 +105,7 @@ namespace Caliburn.Micro
             ScreenExtensions.TryActivate(rootModel);
             window.Closed += (s, e) =>
             {
-                WindowState state;
+                ShownWindowState state;
                 if (states.TryGetValue(window, out state)) state.Closed = true;
                 ScreenExtensions.TryDeactivate(rootModel, true);
             };
@@ -160,7 +160,7 @@ namespace Caliburn.Micro
         /// </summary>
         internal static void CloseWindow(Window window)
         {
-            WindowState state;
+            ShownWindowState state;
             states.TryGetValue(window, out state);
             if (state != null && state.Closed) return;
             try

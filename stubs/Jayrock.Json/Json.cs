@@ -74,9 +74,7 @@ namespace Jayrock.Json
             _text = text;
         }
 
-        private string Text { get { return _text; } }
-
-        public override string ToString() { return Text; }
+        public override string ToString() { return _text; }
     }
 
     /// <summary>Reads JSON values.</summary>

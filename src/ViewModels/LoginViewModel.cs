@@ -149,11 +149,11 @@ namespace seldanix.ViewModels
 
                     App.httpSheduler.EnqueueNetworkJob(
                         () => { HttpClient.getInstance().getDownloadIni(); },
-                        (Task operation3) => {
-                            if (operation3.Exception != null)
+                        (Task iniOperation) => {
+                            if (iniOperation.Exception != null)
                             {
                                 loginFaultUIUpdata();
-                                Microsoft.Windows.Controls.MessageBox.Show(operation3.Exception.InnerExceptions[0].Message, "盒子游戏", MessageBoxButton.OK, MessageBoxImage.Exclamation);
+                                Microsoft.Windows.Controls.MessageBox.Show(iniOperation.Exception.InnerExceptions[0].Message, "盒子游戏", MessageBoxButton.OK, MessageBoxImage.Exclamation);
                                 return;
                             }
                             DownloadServer.getInstance().downloadSeverInit(UserDir.downloadDir.FullName,Convert.ToUInt32(userInfoManager.acountIDForStore), userInfoManager.loginName);

@@ -93,10 +93,10 @@ namespace seldanix.ViewModels
         protected override void OnViewLoaded(object view)
         {
             Window window = GetView(null) as Window;
-            var windowHandler = window.GetHandle();
-            NativeMethods.UnsetWindowStyles(windowHandler, WindowStyles.WS_GROUP);
-            NativeMethods.UnsetWindowStyles(windowHandler, WindowStyles.WS_MAXIMIZEBOX);
-            NativeMethods.UnsetWindowStyles(windowHandler, WindowStyles.WS_SYSMENU);
+            var windowHandle = window.GetHandle();
+            NativeMethods.UnsetWindowStyles(windowHandle, WindowStyles.WS_GROUP);
+            NativeMethods.UnsetWindowStyles(windowHandle, WindowStyles.WS_MAXIMIZEBOX);
+            NativeMethods.UnsetWindowStyles(windowHandle, WindowStyles.WS_SYSMENU);
             base.OnViewLoaded(view);
             // The search starts only once the view exists, because later steps call GetView and
             // TryClose on the window.

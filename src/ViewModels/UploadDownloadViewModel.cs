@@ -140,8 +140,8 @@ namespace seldanix.ViewModels
                         {
                             string zipPath = Path + ".zip";
 
-                            System.IO.FileInfo t = new System.IO.FileInfo(zipPath);
-                            long len = t.Length;
+                            System.IO.FileInfo zipInfo = new System.IO.FileInfo(zipPath);
+                            long len = zipInfo.Length;
 
                             long maxLength = 10*1024*1024;
 
@@ -217,7 +217,7 @@ namespace seldanix.ViewModels
                 StatusText = String.Format("上传进度: {0:f}%", p * 100)                
                 ; };            
 
-            client.PutFinished += dz;
+            client.PutFinished += client_PutFinished;
 
             StatusText = "上传开始...";
 
@@ -324,7 +324,7 @@ namespace seldanix.ViewModels
             }
         }
 
-        private void dz(object o, CallRet ret)
+        private void client_PutFinished(object o, CallRet ret)
         {
             if (ret.OK)
             {

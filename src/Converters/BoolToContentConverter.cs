@@ -11,8 +11,7 @@ namespace seldanix.Converters
         {
             // Goes through text, so both a bool and the strings "True"/"False" work; null throws,
             // and other text throws FormatException. True gives "暂 停".
-            bool b = bool.Parse(value.ToString());
-            if (b)
+            if (bool.Parse(value.ToString()))
             {
                 return "暂 停";
             }

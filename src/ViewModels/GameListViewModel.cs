@@ -86,7 +86,7 @@ namespace seldanix.ViewModels
                 {
                     this.ContentVisiable = false;
                 }
-                this.NotifyOfPropertyChange<int>(() => this.SelectedIndex);
+                this.NotifyOfPropertyChange(() => this.SelectedIndex);
             }
             get
             {
@@ -99,7 +99,7 @@ namespace seldanix.ViewModels
             set
             {
                 this.contentVisiable = value;
-                this.NotifyOfPropertyChange<bool>(() => this.ContentVisiable);
+                this.NotifyOfPropertyChange(() => this.ContentVisiable);
             }
             get
             {
@@ -112,7 +112,7 @@ namespace seldanix.ViewModels
             set
             {
                 this.bindingGameList = value;
-                this.NotifyOfPropertyChange<BindableCollection<Game>>(() => this.BindingGameList);
+                this.NotifyOfPropertyChange(() => this.BindingGameList);
             }
             get
             {

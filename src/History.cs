@@ -45,7 +45,7 @@ namespace seldanix
             this.m_NavType = NavType.CommonType;
             // Every finished browser navigation reaches this handler, including ones started
             // inside the page, which is how links followed in the page are recorded.
-            this.m_webbrowser.Navigated += (o, e) => m_webbrowser_Navigated(o, e);
+            this.m_webbrowser.Navigated += m_webbrowser_Navigated;
         }
 
         public bool GoBack()
@@ -80,33 +80,33 @@ namespace seldanix
 
         public void navigate(AddressNote addressNote)
         {//跳转
-            object addressType = addressNote.address;
+            object address = addressNote.address;
             this.m_tempPageType = addressNote.pageType;
             // A Uri is recorded later by the Navigated handler, while other content is recorded
             // here straight away.
-            if (addressType is Uri)
+            if (address is Uri)
             {
                 if (this.m_frame.Content is WebBrowser)
                 {
-                    this.m_webbrowser.Navigate((Uri)addressType);
+                    this.m_webbrowser.Navigate((Uri)address);
                 }
                 else
                 {
                     // The browser is put into the frame only when the frame currently shows
                     // something else.
-                    this.m_webbrowser.Navigate((Uri)addressType);
+                    this.m_webbrowser.Navigate((Uri)address);
                     this.m_frame.Navigate(this.m_webbrowser);
                 }
             }
             else
             {
-                addHistory(addressType);
-                this.m_frame.Navigate(addressType);
+                addHistory(address);
+                this.m_frame.Navigate(address);
             }
 
         }
 
-        private void operatorNavigate(AddressNote previousType)
+        private void operatorNavigate(AddressNote previousNode)
         {
             // The PageType value is used as the list box index, so the PageType order must match
             // the list items.
@@ -114,7 +114,7 @@ namespace seldanix
            
             if (this.m_nowNode.address is Uri)
             {
-                if (previousType.address is Uri)
+                if (previousNode.address is Uri)
                 {
                     this.m_webbrowser.Navigate((Uri)this.m_nowNode.address);
                 }
@@ -145,7 +145,7 @@ namespace seldanix
         }
 
 
-        public void addHistory(object type)
+        public void addHistory(object address)
         {//存储历史
             // The initial empty entry is never pushed, so going back can never return to the blank
             // start.
@@ -155,7 +155,7 @@ namespace seldanix
             }
             // Updates the current entry in place; pageType comes from the last navigate call, so a
             // browser navigation not started by navigate reuses that type.
-            this.m_nowNode.address = type;
+            this.m_nowNode.address = address;
             this.m_nowNode.pageType = this.m_tempPageType;            
             // Any newly recorded page drops the forward history, as in a browser.
             this.forwardStack.Clear();

@@ -33,9 +33,9 @@ namespace seldanix.Models
             this.Path = lgsp.Path;
         }
 
-        public LocalGameSearchDir(String s)
+        public LocalGameSearchDir(String path)
         {
-            this.Path = s;
+            this.Path = path;
         }
 
 

@@ -43,8 +43,7 @@ namespace seldanix {
 
     public void update(string gameId) {
       App.httpSheduler.EnqueueNetworkJob(() => {
-        var achieveList = HttpClient.getInstance().getGameAchievements(gameId);
-        return achieveList;
+        return HttpClient.getInstance().getGameAchievements(gameId);
       }, operation => {
         if (operation.Result != null) {
           foreach (var temp in operation.Result) {
@@ -69,8 +68,7 @@ namespace seldanix {
           // The player list is fetched only after the game list has been merged in, because
           // matching needs the items to be present.
           App.httpSheduler.EnqueueNetworkJob(() => {
-            var playerAchievelist = HttpClient.getInstance().getPlayerAchievement(gameId);
-            return playerAchievelist;
+            return HttpClient.getInstance().getPlayerAchievement(gameId);
           }, operation2 => {
             this.activeGameAchievList(operation2.Result);
           });
@@ -115,10 +113,10 @@ namespace seldanix {
         // OrderByDescending on a bool puts unlocked items (true) first, and the stable sort keeps
         // the original order within each group. ToList takes a copy before Clear, so the re-adds
         // don't read from the emptied collection, and bindings see the new order.
-        var s = this.Cast<GameAchievement>().OrderByDescending(gameAchive => gameAchive.statue).ToList();
+        var sorted = this.OrderByDescending(gameAchive => gameAchive.statue).ToList();
         this.Clear();
-        foreach (var t in s) {
-          this.Add(t);
+        foreach (var achieve in sorted) {
+          this.Add(achieve);
         }
       }
     }
@@ -147,7 +145,7 @@ namespace seldanix {
         if (item.game_id.ToString() == gameID && item.name == achieveName) {
           item.statue = true;
           item.tempButtonState = false;
-          item.createdTime = "解锁于： " + DateTime.Now.GetDateTimeFormats('g')[0].ToString();
+          item.createdTime = "解锁于： " + DateTime.Now.GetDateTimeFormats('g')[0];
           item.localImageUri = item.iconUri;
           returnAchieve = item;
           break;

@@ -109,8 +109,7 @@ namespace seldanix
 
         public Game findGame(string gameID)
         {
-            Game resultGame = this.FirstOrDefault(x => x.m_gameID == gameID);
-            return resultGame;
+            return this.FirstOrDefault(x => x.m_gameID == gameID);
         }
 
         public IEnumerable<Game> getPureGameList()

@@ -17,9 +17,9 @@ namespace seldanix
         {
             this.gameId = _gameId;
             this.gameName = _gameName;
-            Assembly DLL = Assembly.LoadFile(UserDir.gameShellDir + "\\GameShell_" + this.gameId + ".dll");
+            Assembly assembly = Assembly.LoadFile(UserDir.gameShellDir + "\\GameShell_" + this.gameId + ".dll");
 
-            this.type = DLL.GetType("GameShellDll.GameShell");
+            this.type = assembly.GetType("GameShellDll.GameShell");
 
             // The plug-in type must have a public constructor that takes the path of the game's
             // .ini file in the shell folder.

@@ -22,23 +22,23 @@ namespace seldanix.Pipe
             int success = 0;
             StringBuilder soResult = new StringBuilder();
             soResult.Append("type:callback;data:[");
-            foreach (string da in spdata)
+            foreach (string id in spdata)
             {
                 try
                 {
-                    int.Parse(da);
-                    if (m_ServerConnected.k_iCallback == int.Parse(da) && m_ServerConnected.triggered)
+                    int.Parse(id);
+                    if (m_ServerConnected.k_iCallback == int.Parse(id) && m_ServerConnected.triggered)
                     {
                         soResult.Append(m_ServerConnected.k_iCallback + ";");
                         success++;
                     }             
-                    else if (m_ServerDisconnected.k_iCallback == int.Parse(da) && m_ServerDisconnected.triggered)
+                    else if (m_ServerDisconnected.k_iCallback == int.Parse(id) && m_ServerDisconnected.triggered)
                     {
                         soResult.Append(m_ServerDisconnected.k_iCallback + ":"+m_ServerDisconnected.result+";");
                         success++;
                     }
 
-                    else if (m_ServerConnectFailure.k_iCallback == int.Parse(da) && m_ServerConnectFailure.triggered)
+                    else if (m_ServerConnectFailure.k_iCallback == int.Parse(id) && m_ServerConnectFailure.triggered)
                     {
                         soResult.Append(m_ServerConnectFailure.k_iCallback + ":" + m_ServerConnectFailure.result + ";");
                         success++;

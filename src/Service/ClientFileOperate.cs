@@ -195,10 +195,10 @@ namespace seldanix.Service
                     // An empty or null aimPath means the current directory; the base is resolved
                     // once for all entries.
                     string baseDir = Path.GetFullPath(string.IsNullOrEmpty(aimPath) ? "." : aimPath);
-                    using (Ionic.Zip.ZipFile fileName = Ionic.Zip.ZipFile.Read(srcPath))
+                    using (Ionic.Zip.ZipFile zip = Ionic.Zip.ZipFile.Read(srcPath))
                     {
                         // extract all
-                        foreach (Ionic.Zip.ZipEntry item in fileName)
+                        foreach (Ionic.Zip.ZipEntry item in zip)
                         {
                             // Each entry is checked just before it is written, so entries ahead of
                             // a rejected one are already extracted. With base C:\out, "..\a.txt"

@@ -27,8 +27,7 @@ namespace seldanix
         public bool installed()
         {
             MethodInfo method = type.GetMethod("installed");
-            bool installedResult = (bool)method.Invoke(instanceGameShell, null);
-            return installedResult;
+            return (bool)method.Invoke(instanceGameShell, null);
         }
 
         public string getExeFile()
@@ -52,9 +51,7 @@ namespace seldanix
         public string getUninstallString()
         {
             MethodInfo method = type.GetMethod("getUninstallString");
-            string uninstallString = (string)method.Invoke(instanceGameShell, null);
-
-            return uninstallString;
+            return (string)method.Invoke(instanceGameShell, null);
 
         }
 

@@ -128,10 +128,6 @@ namespace seldanix
         {
             try
             {
-                Action operation = () =>
-                {
-                    Client.getInstance().closePrecessWindow();
-                };
                 if (installed())
                 {
                     game.status = GameStatus.Installed;
@@ -140,8 +136,7 @@ namespace seldanix
                     {
 
                         // Only green installs offer to launch the game right away.
-                        Action installedCallback = new Action(this.installedCallback);
-                        App.Current.Dispatcher.Invoke(installedCallback);
+                        App.Current.Dispatcher.Invoke(new Action(this.installedCallback));
 
                     }
 
@@ -227,8 +222,7 @@ namespace seldanix
         /// </summary>
         private Process searchLanchProcess(int processId)
         {
-            int currentProcessId = processId;
-            string strSql = string.Format("SELECT ProcessId FROM Win32_Process WHERE ParentProcessId = {0}", currentProcessId);
+            string strSql = string.Format("SELECT ProcessId FROM Win32_Process WHERE ParentProcessId = {0}", processId);
             ManagementObjectSearcher query = new ManagementObjectSearcher("root\\CIMV2", strSql);
             ManagementObjectCollection queryCollection = query.Get();
             ManagementObjectCollection.ManagementObjectEnumerator iter = queryCollection.GetEnumerator();
@@ -240,8 +234,7 @@ namespace seldanix
             // WMI returns ProcessId boxed as uint. Unboxing it straight to int would throw
             // InvalidCastException.
             uint cpid = (uint)item["ProcessId"];
-            Process foundProcess = Process.GetProcessById((int)cpid);
-            return foundProcess;
+            return Process.GetProcessById((int)cpid);
         }
 
         /// <summary>

@@ -44,8 +44,7 @@ namespace seldanix
                     using (StreamReader sr = new StreamReader(userActionLogFile))
                     {
                         
-                        String line = sr.ReadToEnd();
-                        return line;
+                        return sr.ReadToEnd();
                     }
                 }
             }

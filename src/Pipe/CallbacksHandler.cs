@@ -16,8 +16,8 @@ namespace seldanix.Pipe
         public string handle(string data)
         {
             data = data.Trim();
-            string data1 = data.TrimStart(new char[] { '[' });
-            data = data1.TrimEnd(new char[] {']' });
+            data = data.TrimStart(new char[] { '[' });
+            data = data.TrimEnd(new char[] {']' });
             string[] spdata = data.Split(new char[]{';'});
             int success = 0;
             StringBuilder soResult = new StringBuilder();

@@ -14,7 +14,7 @@ namespace seldanix.Pipe
 
             get 
             {
-              return (int)ECallback.k_SgCallbacksUser+1;
+              return ECallback.k_SgCallbacksUser+1;
             }
             
        }
@@ -35,7 +35,7 @@ namespace seldanix.Pipe
 
             get 
             {
-              return (int)ECallback.k_SgCallbacksUser+2;
+              return ECallback.k_SgCallbacksUser+2;
             }
             
        }
@@ -54,7 +54,7 @@ namespace seldanix.Pipe
 
             get 
             {
-              return (int)ECallback.k_SgCallbacksUser+3;
+              return ECallback.k_SgCallbacksUser+3;
             }
             
        }

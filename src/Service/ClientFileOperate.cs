@@ -171,12 +171,10 @@ namespace seldanix.Service
             // path that is not an existing directory gives false.
             if (Directory.Exists(fileName))
             {
-                string tempFileName;
                 using (Ionic.Zip.ZipFile zip = new Ionic.Zip.ZipFile())
                 {
-                    tempFileName = fileName + ".zip";
                     zip.AddDirectory(fileName);
-                    zip.Save(tempFileName);
+                    zip.Save(fileName + ".zip");
                 }
                 return true;
             }

@@ -69,8 +69,8 @@ namespace seldanix {
           // matching needs the items to be present.
           App.httpSheduler.EnqueueNetworkJob(() => {
             return HttpClient.getInstance().getPlayerAchievement(gameId);
-          }, operation2 => {
-            this.activeGameAchievList(operation2.Result);
+          }, playerOperation => {
+            this.activeGameAchievList(playerOperation.Result);
           });
         }
       });

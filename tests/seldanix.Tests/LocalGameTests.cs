@@ -31,8 +31,8 @@ namespace seldanix.Tests
             Assert.Equal("9102", riverTown["_id"]);
             Assert.Equal("InstallDir", ((JsonObject)riverTown["reg"])["value"]);
             // The shipped base catalogue has the same shape.
-            JsonObject base_ = jsonHelp.convertJsonData(File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "LocalGameInfo", "gamelist.json")));
-            Assert.All(((JsonArray)base_["games"]).Cast<JsonObject>(), g => Assert.NotNull(g["_id"] as string));
+            JsonObject baseCatalogue = jsonHelp.convertJsonData(File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "LocalGameInfo", "gamelist.json")));
+            Assert.All(((JsonArray)baseCatalogue["games"]).Cast<JsonObject>(), g => Assert.NotNull(g["_id"] as string));
         }
 
         [Fact]

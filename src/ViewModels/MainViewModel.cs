@@ -135,6 +135,9 @@ namespace seldanix.ViewModels
         }
         private void navigate(AddressNote nowAddressNote)
         {
+            // Before the first page has loaded, the history holds only its start entry, which is no page.
+            if (nowAddressNote.pageType == PageType.NullPage)
+                return;
             // A Uri entry is a store or news page. Any other address is the game manager view
             // model stored by NavigteGameManagerView.
             if (nowAddressNote.address is Uri)

@@ -1,4 +1,7 @@
 using System;
+using System.Reflection;
+using seldanix.GameComm;
+using seldanix.ViewModels;
 using Xunit;
 
 namespace seldanix.Tests
@@ -46,6 +49,26 @@ namespace seldanix.Tests
             Assert.Same(news, history.nowPath);
             history.goBack();
             Assert.Same(store, history.nowPath);
+        }
+
+        [Fact]
+        public void BackOrForwardBeforeTheFirstPageHasLoadedChangesNothing()
+        {
+            // The window as InitIoC leaves it until the browser reports the store page as loaded.
+            var main = new MainViewModel { history = new NavigateHistory() };
+            try
+            {
+                main.GoBack();
+                main.GoFarward();
+
+                Assert.Equal(0, main.SelectedIndex);
+                // A set flag would make the next tab click open nothing.
+                Assert.False((bool)typeof(MainViewModel).GetField("isUiUpdate", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(main));
+            }
+            finally
+            {
+                Server.GetInstance().Stop();
+            }
         }
 
         [Fact]
